@@ -21,7 +21,6 @@ using WpfRectangle = System.Windows.Rect;
 using WpfSize = System.Windows.Size;
 using WpfThickness = System.Windows.Thickness;
 using WpfImageSource = System.Windows.Media.ImageSource;
-using WpfImageCacheOption = System.Windows.Media.ImageCacheOption;
 using WpfBitmapSource = System.Windows.Media.Imaging.BitmapSource;
 using WpfBitmapImage = System.Windows.Media.Imaging.BitmapImage;
 using WpfBitmapFrame = System.Windows.Media.Imaging.BitmapFrame;
@@ -30,7 +29,6 @@ using WpfControl = System.Windows.Controls.Control;
 using WpfCanvas = System.Windows.Controls.Canvas;
 using WpfControls = System.Windows.Controls;
 using WpfPoints = System.Windows.Media.PointCollection;
-using WhiteSmoothNTSCApply;
 
 namespace SimpleMousePendantLoader
 {

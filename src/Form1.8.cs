@@ -197,11 +197,5 @@ namespace SimpleMousePendantLoader
         {
             physicsEngine3RestStillSeconds = 0f;
         }
-        protected override void Dispose(bool disposing)
-        {
-            if (disposing && components != null)
-                components.Dispose();
-            base.Dispose(disposing);
-         }
     }
 }
