@@ -522,5 +522,37 @@ namespace SimpleMousePendantLoader
 
         #endregion
 
+        private System.Windows.Forms.Label label1;
+        private System.Windows.Forms.LinkLabel linkLabel1;
+        private System.Windows.Forms.LinkLabel linkLabel2;
+        private System.Windows.Forms.LinkLabel linkLabel3;
+        private System.Windows.Forms.NotifyIcon cursorloader;
+        private System.Windows.Forms.ContextMenuStrip contextMenuStrip1;
+        private System.Windows.Forms.ToolStripMenuItem mainToolStripMenuItem;
+        private System.Windows.Forms.ToolStripMenuItem exitToolStripMenuItem;
+        private System.Windows.Forms.Label textBox1;
+        private System.Windows.Forms.Label lblBackgroundRunHint;
+        private System.Windows.Forms.TrackBar trackBarSize;
+        private System.Windows.Forms.Label imagesizenub;
+        private System.Windows.Forms.TrackBar trackBarRope;
+        private System.Windows.Forms.Label ropeLengthLabel;
+        private System.Windows.Forms.Label textBox2;
+        private System.Windows.Forms.Label textBox5;
+        private System.Windows.Forms.TrackBar trackBarCursorSize;
+        private System.Windows.Forms.Label lblCursorSizeValue;
+        private System.Windows.Forms.Label lblCursorSizeBase;
+        private System.Windows.Forms.Button btnRestoreDefaultCursor;
+        private System.Windows.Forms.Button btnInstallCursorPack;
+        private System.Windows.Forms.PictureBox btnPendantSwitch;
+        private System.Windows.Forms.PictureBox pictureBox7;
+        private System.Windows.Forms.PictureBox pictureBox6;
+        private System.Windows.Forms.PictureBox picenable;
+        private System.Windows.Forms.PictureBox pictureBox5;
+        private System.Windows.Forms.PictureBox pictureBox4;
+        private System.Windows.Forms.PictureBox pictureBox3;
+        private System.Windows.Forms.PictureBox picicon;
+        private System.Windows.Forms.PictureBox picno;
+        private System.Windows.Forms.PictureBox Drag_Panel;
+        private System.Windows.Forms.PictureBox Main;
     }
 }
