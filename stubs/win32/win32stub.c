@@ -1,0 +1,273 @@
+/*
+ * Stand-in for the Windows API functions SimpleMousePendantLoader calls (user32, gdi32, shcore,
+ * winmm), used only when the program runs under Mono on Linux; on Windows the real DLLs are used.
+ * The dllmap entries in src/App.config point the four DLL names at this library.
+ *
+ * It does the plain thing and no more: the pointer position comes from the X server, cursor
+ * metrics are 32 px at 96 dpi, and calls that would change the system only print one line with
+ * their arguments on stderr and report success.
+ *
+ * Strings from Mono's Unicode marshalling are UTF-16 (wchar_t here is 4 bytes, so uint16_t is
+ * used); Ansi strings arrive as UTF-8.
+ */
+#include <X11/Xlib.h>
+#include <errno.h>
+#include <pthread.h>
+#include <stdint.h>
+#include <stdio.h>
+#include <stdlib.h>
+#include <string.h>
+#include <unistd.h>
+
+typedef int32_t BOOL;
+typedef uint32_t UINT;
+typedef struct { int32_t x, y; } POINT;
+typedef struct { uint32_t cbSize, flags; void *hCursor; POINT ptScreenPos; } CURSORINFO;
+typedef struct { BOOL fIcon; int32_t xHotspot, yHotspot; void *hbmMask, *hbmColor; } ICONINFO;
+
+#define ALIAS(name, target) __typeof__(target) name __attribute__((alias(#target)));
+
+#define SM_CXCURSOR 13
+#define SM_CYCURSOR 14
+#define CURSOR_SHOWING 1
+#define ERROR_FILE_NOT_FOUND 2
+
+/* The one cursor handle GetCursorInfo reports, and the handles handed out for loaded things. */
+#define CURSOR_HANDLE ((void *)0x10001)
+#define MONITOR_HANDLE ((void *)0x10002)
+#define LOADED_CURSOR_HANDLE ((void *)0x10003)
+#define FONT_HANDLE ((void *)0x10004)
+
+static Display *display;
+static pthread_mutex_t display_lock = PTHREAD_MUTEX_INITIALIZER;
+
+/* Returns a malloc'd UTF-8 copy of a UTF-16 string (NULL stays NULL). */
+static char *utf8(const uint16_t *s)
+{
+    size_t n = 0, o = 0;
+    if (!s)
+        return NULL;
+    while (s[n])
+        n++;
+    char *out = malloc(n * 3 + 1);
+    for (size_t i = 0; i < n; i++) {
+        uint32_t c = s[i];
+        if (c >= 0xD800 && c < 0xDC00 && s[i + 1] >= 0xDC00 && s[i + 1] < 0xE000)
+            c = 0x10000 + ((c - 0xD800) << 10) + (s[++i] - 0xDC00);
+        if (c < 0x80) {
+            out[o++] = (char)c;
+        } else if (c < 0x800) {
+            out[o++] = (char)(0xC0 | (c >> 6));
+            out[o++] = (char)(0x80 | (c & 0x3F));
+        } else if (c < 0x10000) {
+            out[o++] = (char)(0xE0 | (c >> 12));
+            out[o++] = (char)(0x80 | ((c >> 6) & 0x3F));
+            out[o++] = (char)(0x80 | (c & 0x3F));
+        } else {
+            out[o++] = (char)(0xF0 | (c >> 18));
+            out[o++] = (char)(0x80 | ((c >> 12) & 0x3F));
+            out[o++] = (char)(0x80 | ((c >> 6) & 0x3F));
+            out[o++] = (char)(0x80 | (c & 0x3F));
+        }
+    }
+    out[o] = 0;
+    return out;
+}
+
+/* Reads the pointer from the default root window; the display is opened on first use and kept. */
+static BOOL query_pointer(POINT *pt)
+{
+    BOOL ok = 0;
+    Window root, child;
+    int x = 0, y = 0, wx, wy;
+    unsigned int mask;
+    pthread_mutex_lock(&display_lock);
+    if (!display)
+        display = XOpenDisplay(NULL);
+    if (display)
+        ok = XQueryPointer(display, DefaultRootWindow(display), &root, &child, &x, &y, &wx, &wy, &mask) ? 1 : 0;
+    pthread_mutex_unlock(&display_lock);
+    pt->x = x;
+    pt->y = y;
+    return ok;
+}
+
+/* user32 */
+
+BOOL GetCursorPos(POINT *lpPoint)
+{
+    return query_pointer(lpPoint);
+}
+
+BOOL GetCursorInfo(CURSORINFO *pci)
+{
+    pci->flags = CURSOR_SHOWING;
+    pci->hCursor = CURSOR_HANDLE;
+    return query_pointer(&pci->ptScreenPos);
+}
+
+int GetSystemMetricsForDpi(int nIndex, UINT dpi)
+{
+    return nIndex == SM_CXCURSOR || nIndex == SM_CYCURSOR ? (int)(32 * dpi / 96) : 0;
+}
+
+int GetSystemMetrics(int nIndex)
+{
+    return GetSystemMetricsForDpi(nIndex, 96);
+}
+
+void *MonitorFromPoint(POINT pt, uint32_t dwFlags)
+{
+    return MONITOR_HANDLE;
+}
+
+/* No Windows windows exist here, so callers take their "no window" path. */
+void *WindowFromPoint(POINT pt)
+{
+    return NULL;
+}
+
+/* Writes an empty name; two zero bytes fit both an Ansi and a UTF-16 buffer of one character. */
+int GetClassName(void *hWnd, char *lpClassName, int nMaxCount)
+{
+    if (lpClassName && nMaxCount > 0)
+        memset(lpClassName, 0, 2);
+    return 0;
+}
+ALIAS(GetClassNameA, GetClassName)
+ALIAS(GetClassNameW, GetClassName)
+
+/* Cursor bitmaps cannot be read here; callers fall back to their default hotspot and size. */
+BOOL GetIconInfo(void *hIcon, ICONINFO *piconinfo)
+{
+    memset(piconinfo, 0, sizeof(*piconinfo));
+    return 0;
+}
+
+/* Callers fall back to the stock cursor when no image loads. */
+void *LoadImage(void *hinst, const void *lpszName, UINT uType, int cx, int cy, UINT fuLoad)
+{
+    return NULL;
+}
+ALIAS(LoadImageA, LoadImage)
+ALIAS(LoadImageW, LoadImage)
+
+BOOL SetProcessDPIAware(void)
+{
+    return 1;
+}
+
+void *LoadCursorFromFileW(const uint16_t *lpFileName)
+{
+    char *path = utf8(lpFileName);
+    void *handle = path && access(path, R_OK) == 0 ? LOADED_CURSOR_HANDLE : NULL;
+    fprintf(stderr, "win32stub: LoadCursorFromFileW(\"%s\") -> %p\n", path ? path : "(null)", handle);
+    free(path);
+    /* Mono reads errno as the last Win32 error; ENOENT and ERROR_FILE_NOT_FOUND are both 2. */
+    errno = handle ? 0 : ERROR_FILE_NOT_FOUND;
+    return handle;
+}
+
+BOOL SetSystemCursor(void *hcur, UINT id)
+{
+    fprintf(stderr, "win32stub: SetSystemCursor(%p, %u) -> TRUE\n", hcur, id);
+    return 1;
+}
+
+BOOL DestroyCursor(void *hCursor)
+{
+    fprintf(stderr, "win32stub: DestroyCursor(%p) -> TRUE\n", hCursor);
+    return 1;
+}
+
+BOOL SystemParametersInfo(UINT uiAction, UINT uiParam, void *pvParam, UINT fWinIni)
+{
+    fprintf(stderr, "win32stub: SystemParametersInfo(0x%X, %u, %p, 0x%X) -> TRUE\n", uiAction, uiParam, pvParam, fWinIni);
+    return 1;
+}
+ALIAS(SystemParametersInfoA, SystemParametersInfo)
+ALIAS(SystemParametersInfoW, SystemParametersInfo)
+
+intptr_t SendMessage(void *hWnd, int msg, intptr_t wParam, intptr_t lParam)
+{
+    fprintf(stderr, "win32stub: SendMessage(%p, 0x%X, %ld, %ld) -> 0\n", hWnd, msg, (long)wParam, (long)lParam);
+    return 0;
+}
+
+int GetWindowLong(void *hWnd, int nIndex)
+{
+    return 0;
+}
+
+int SetWindowLong(void *hWnd, int nIndex, int dwNewLong)
+{
+    fprintf(stderr, "win32stub: SetWindowLong(%p, %d, 0x%X) -> 0\n", hWnd, nIndex, dwNewLong);
+    return 0;
+}
+
+/* shcore */
+
+int GetDpiForMonitor(void *hmonitor, int dpiType, UINT *dpiX, UINT *dpiY)
+{
+    *dpiX = 96;
+    *dpiY = 96;
+    return 0;
+}
+
+int GetScaleFactorForMonitor(void *hMon, int *pScale)
+{
+    *pScale = 100;
+    return 0;
+}
+
+/* gdi32 */
+
+int GetObject(void *hgdiobj, int cbBuffer, void *lpvObject)
+{
+    if (lpvObject && cbBuffer > 0)
+        memset(lpvObject, 0, (size_t)cbBuffer);
+    return 0;
+}
+ALIAS(GetObjectA, GetObject)
+ALIAS(GetObjectW, GetObject)
+
+BOOL DeleteObject(void *hObject)
+{
+    return 1;
+}
+
+void *AddFontMemResourceEx(void *pbFont, uint32_t cbFont, void *pdv, uint32_t *pcFonts)
+{
+    fprintf(stderr, "win32stub: AddFontMemResourceEx(%p, %u bytes) -> %p\n", pbFont, cbFont, FONT_HANDLE);
+    *pcFonts = 1;
+    return FONT_HANDLE;
+}
+
+int AddFontResourceEx(const char *lpszFilename, uint32_t fl, void *pdv)
+{
+    fprintf(stderr, "win32stub: AddFontResourceEx(\"%s\", 0x%X) -> 1\n", lpszFilename ? lpszFilename : "(null)", fl);
+    return 1;
+}
+ALIAS(AddFontResourceExA, AddFontResourceEx)
+
+int AddFontResourceExW(const uint16_t *lpszFilename, uint32_t fl, void *pdv)
+{
+    char *name = utf8(lpszFilename);
+    int result = AddFontResourceEx(name, fl, pdv);
+    free(name);
+    return result;
+}
+
+/* winmm */
+
+UINT timeBeginPeriod(UINT uPeriod)
+{
+    fprintf(stderr, "win32stub: timeBeginPeriod(%u) -> 0\n", uPeriod);
+    return 0;
+}
+
+UINT timeEndPeriod(UINT uPeriod)
+{
+    fprintf(stderr, "win32stub: timeEndPeriod(%u) -> 0\n", uPeriod);
+    return 0;
+}
