@@ -543,6 +543,10 @@ namespace SimpleMousePendantLoader
                 return;
             }
 
+            // Runs at every start, so a loader started at sign-in reloads the registry cursors
+            // that affected Windows builds show faded.
+            RepairCurrentSystemCursorsForAffectedBuild();
+
             if (!IsCurrentCursorScheme(CursorPackSchemeName))
             {
                 DeletePreviousCursorSystemSnapshot();
@@ -574,17 +578,14 @@ namespace SimpleMousePendantLoader
 
             using (RegistryKey key = Registry.CurrentUser.OpenSubKey("Control Panel\\Cursors", false))
             {
-                if (key == null)
-                {
-                    return snapshot;
-                }
-
-                object schemeValue = key.GetValue("");
+                // A missing key records every value as empty too, or restoring would leave the
+                // pack's paths in place (a fresh per-user registry has no Cursors key).
+                object schemeValue = key == null ? null : key.GetValue("");
                 snapshot.SchemeName = schemeValue == null ? "" : schemeValue.ToString();
                 for (int i = 0; i < CursorPackRegistryMaps.Length; i++)
                 {
                     string valueName = CursorPackRegistryMaps[i].RegistryValueName;
-                    object cursorValue = key.GetValue(valueName);
+                    object cursorValue = key == null ? null : key.GetValue(valueName);
                     snapshot.CursorValues[valueName] = cursorValue == null ? "" : cursorValue.ToString();
                 }
             }

@@ -542,6 +542,63 @@ namespace SimpleMousePendantLoader
             public IntPtr hbmColor;
         }
 
+        private const int SM_CXCURSOR = 13;
+        private const int SM_CYCURSOR = 14;
+        private const uint SPI_SETCURSORS = 0x0057;
+        // Not in the public SystemParametersInfo list; pvParam carries the size itself (the
+        // matching getter is 0x2028).
+        private const uint SPI_SETCURSORBASESIZE = 0x2029;
+        private const uint SPIF_UPDATEINIFILE = 0x0001;
+        private const uint SPIF_SENDWININICHANGE = 0x0002;
+
+        [DllImport("user32.dll")]
+        private static extern int GetSystemMetrics(int nIndex);
+
+        // Windows 10 1607 and later; callers catch the missing entry point on older systems.
+        [DllImport("user32.dll")]
+        private static extern int GetSystemMetricsForDpi(int nIndex, uint dpi);
+
+        [DllImport("user32.dll", SetLastError = true)]
+        private static extern bool GetCursorPos(ref System.Drawing.Point lpPoint);
+
+        [DllImport("user32.dll", SetLastError = true)]
+        private static extern bool GetCursorInfo(out CURSORINFO pci);
+
+        [DllImport("user32.dll")]
+        private static extern IntPtr WindowFromPoint(System.Drawing.Point point);
+
+        [DllImport("user32.dll", CharSet = CharSet.Unicode)]
+        private static extern int GetClassName(IntPtr hWnd, System.Text.StringBuilder lpClassName, int nMaxCount);
+
+        [DllImport("user32.dll")]
+        private static extern IntPtr MonitorFromPoint(POINT pt, uint dwFlags);
+
+        [DllImport("shcore.dll")]
+        private static extern int GetDpiForMonitor(IntPtr hmonitor, int dpiType, out uint dpiX, out uint dpiY);
+
+        [DllImport("shcore.dll")]
+        private static extern int GetScaleFactorForMonitor(IntPtr hMon, out int pScale);
+
+        [DllImport("user32.dll", SetLastError = true)]
+        private static extern bool GetIconInfo(IntPtr hIcon, out ICONINFO piconinfo);
+
+        [DllImport("gdi32.dll", SetLastError = true)]
+        private static extern bool DeleteObject(IntPtr hObject);
+
+        [DllImport("user32.dll", CharSet = CharSet.Unicode, SetLastError = true)]
+        private static extern bool SystemParametersInfo(uint uiAction, uint uiParam, IntPtr pvParam, uint fWinIni);
+
+        // The W entry point with Unicode marshalling, and SetLastError because the repair reads
+        // Marshal.GetLastWin32Error after a failure.
+        [DllImport("user32.dll", CharSet = CharSet.Unicode, SetLastError = true)]
+        private static extern IntPtr LoadCursorFromFileW(string lpFileName);
+
+        [DllImport("user32.dll", SetLastError = true)]
+        private static extern bool SetSystemCursor(IntPtr hcur, uint id);
+
+        [DllImport("user32.dll", SetLastError = true)]
+        private static extern bool DestroyCursor(IntPtr hCursor);
+
         private sealed class CursorPackRegistryMap
         {
             public readonly string RegistryValueName;
