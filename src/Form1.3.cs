@@ -946,8 +946,69 @@ namespace SimpleMousePendantLoader
             pendingLoaderToolTipControl = null;
         }
 
+        /// <summary>
+        /// Places the middle-click toggle first in the top row. It runs again on every rescale,
+        /// so the control and its handler are made only once.
+        /// </summary>
         private void ConfigureHitInputToggle()
         {
+            if (Chit2 == null)
+            {
+                Chit2 = CreateLoaderTopToggle("Chit2", Chit2_Click);
+            }
+
+            Chit2.Bounds = new Rectangle(GetLoaderTopToggleLocation(0), GetLoaderTopToggleSize());
+            RegisterLoaderToolTip(Chit2, Localization.Text("loader.tooltip.disableMiddleClick", "禁用中键"));
+            UpdateHitInputToggleVisual();
+            Chit2.BringToFront();
+        }
+
+        /// <summary>
+        /// Places the common-anchor toggle second in the top row, the same way as the
+        /// middle-click toggle.
+        /// </summary>
+        private void ConfigureCursorPointToggle()
+        {
+            if (Cursorpoint2 == null)
+            {
+                Cursorpoint2 = CreateLoaderTopToggle("Cursorpoint2",
+                    (sender, e) => ToggleCursorAnchorCoordinateMode());
+            }
+
+            Cursorpoint2.Bounds = new Rectangle(GetLoaderTopToggleLocation(1), GetLoaderTopToggleSize());
+            RegisterLoaderToolTip(Cursorpoint2, Localization.Text("loader.tooltip.anchorPreset", "切换通用挂点"));
+            UpdateCursorPointToggleVisual();
+            Cursorpoint2.BringToFront();
+        }
+
+        /// <summary>
+        /// The top-row toggles live on the form itself, because GetLoaderTopToggleLocation gives
+        /// form coordinates.
+        /// </summary>
+        private PictureBox CreateLoaderTopToggle(string name, EventHandler clickHandler)
+        {
+            PictureBox toggle = new PictureBox();
+            toggle.Name = name;
+            toggle.BackColor = Color.Transparent;
+            toggle.SizeMode = PictureBoxSizeMode.StretchImage;
+            toggle.TabStop = false;
+            toggle.Cursor = AppCursors.Hand;
+            toggle.Click += clickHandler;
+            Controls.Add(toggle);
+            return toggle;
+        }
+
+        private void UpdateCursorPointToggleVisual()
+        {
+            if (Cursorpoint2 == null)
+            {
+                return;
+            }
+
+            // There is no sprite of its own for this toggle, so it shares the two-frame on/off
+            // sprite of the middle-click toggle next to it. Frame 0 shows the common anchors on.
+            SetPictureBoxImage(Cursorpoint2,
+                GetFrame(Properties.Resources.Chit2, 2, useCursorImagePresetAnchorCoordinates ? 0 : 1));
         }
 
         private void Chit2_Click(object sender, EventArgs e)

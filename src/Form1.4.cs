@@ -11,6 +11,57 @@ namespace SimpleMousePendantLoader
     public partial class Form1
     {
         /// <summary>
+        /// The English install and size hint images are missing. Blank strings make
+        /// SelectCursorOnlyLocalizedBase64 fall back to the Chinese image.
+        /// </summary>
+        private const string CursorOnlyInstallTextEnImageBase64 = "";
+        private const string CursorOnlySizeTextEnImageBase64 = "";
+
+        /// <summary>
+        /// A loader that is not a preview and carries a cursor pack. It shows the cursor pack
+        /// controls (see ConfigureCursorPackInstallButton), so it gets the layout built around
+        /// them: the hint images that point at the install button and the size slider, the text
+        /// box description and the plain link rows.
+        /// </summary>
+        private bool IsCursorOnlyLoader()
+        {
+            return !previewMode && HasEmbeddedCursorPack();
+        }
+
+        /// <summary>
+        /// Runs once from the constructor, after the cursor pack controls exist and before the
+        /// base layout for UI scaling is captured, so the controls made here scale with the rest.
+        /// </summary>
+        private void ApplyCursorOnlyLoaderMode()
+        {
+            if (!IsCursorOnlyLoader())
+            {
+                return;
+            }
+
+            // The window-mode scan matches on control text, so it runs before the description
+            // and link texts are set: a text that mentions "fullscreen" must not hide them.
+            HideCursorOnlyWindowModeControls();
+            ConfigureObsCaptureToggle();
+            ConfigureSmoothOverlayToggle();
+
+            // A loader without options (a pack built into the executable) keeps the designer
+            // description and has no link URLs, so its link rows are hidden.
+            Form1PreviewOptions options = previewOptions ?? new Form1PreviewOptions();
+            EnsureCursorOnlyDescriptionBox(previewOptions != null ? previewOptions.Description : label1.Text);
+            SetCursorOnlyLinkText(linkLabel2, options.LinkBiliText, options.LinkBiliUrl);
+            ApplyCursorOnlyLinkRow(linkLabel2, pictureBox4, options.LinkBiliUrl);
+            SetCursorOnlyLinkText(linkLabel1, options.LinkXText, options.LinkXUrl);
+            ApplyCursorOnlyLinkRow(linkLabel1, pictureBox3, options.LinkXUrl);
+            SetCursorOnlyLinkText(linkLabel3, options.LinkDownloadText, options.LinkDownloadUrl);
+            ApplyCursorOnlyLinkRow(linkLabel3, pictureBox5, options.LinkDownloadUrl);
+
+            EnsureCursorOnlyInstallText();
+            EnsureCursorOnlySizeText();
+            ApplyCursorOnlyIcons();
+        }
+
+        /// <summary>
         /// Replaces label1 with a read-only, borderless, multiline text box and a separate scroll
         /// bar placed in label1's area. It is safe to call again: disposed controls are recreated,
         /// live ones are reparented and restyled. If label1 is null, nothing happens.
