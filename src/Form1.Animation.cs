@@ -25,6 +25,8 @@ namespace SimpleMousePendantLoader
         // Milliseconds the pendant has hung still; drives the idle states gif2 and gif3.
         private float timeInBottomRange = 0f;
         private int _gifLastTickCount = Environment.TickCount;
+        private float idleCheckBallX;
+        private float idleCheckBallY;
 
         private void UpdateAllGifFrames(object sender, EventArgs e)
         {
@@ -34,9 +36,14 @@ namespace SimpleMousePendantLoader
             int elapsed = Math.Max(0, Math.Min(1000, unchecked(now - _gifLastTickCount)));
             _gifLastTickCount = now;
 
-            // The pendant counts as resting while it swings slower than 30 px/s; any faster
-            // movement wakes it back to state 0.
-            if (velX * velX + velY * velY > 900f)
+            // The pendant counts as resting while it moves slower than 30 px/s; any faster
+            // movement wakes it back to state 0. The distance moved is measured, because a rope
+            // at rest still reports the velocity of the gravity push that its constraint cancels.
+            float movedX = ballX - idleCheckBallX;
+            float movedY = ballY - idleCheckBallY;
+            idleCheckBallX = ballX;
+            idleCheckBallY = ballY;
+            if ((movedX * movedX + movedY * movedY) * 1000000f > 900f * elapsed * elapsed)
             {
                 timeInBottomRange = 0f;
                 SetGifState(0);
