@@ -11,6 +11,7 @@
  * used); Ansi strings arrive as UTF-8.
  */
 #include <X11/Xlib.h>
+#include <X11/extensions/shape.h>
 #include <errno.h>
 #include <pthread.h>
 #include <stdint.h>
@@ -199,8 +200,29 @@ int GetWindowLong(void *hWnd, int nIndex)
     return 0;
 }
 
+/* WS_EX_TRANSPARENT in the extended style (index -20) makes a window click-through: its top-level
+   X window gets an empty input shape, so clicks reach what lies below it. */
 int SetWindowLong(void *hWnd, int nIndex, int dwNewLong)
 {
+    if (nIndex == -20 && (dwNewLong & 0x20))
+    {
+        Display *d = XOpenDisplay(NULL);
+        if (d)
+        {
+            Window w = (Window)(uintptr_t)hWnd, root, parent, *children;
+            unsigned int count;
+            while (XQueryTree(d, w, &root, &parent, &children, &count))
+            {
+                if (children)
+                    XFree(children);
+                if (parent == root)
+                    break;
+                w = parent;
+            }
+            XShapeCombineRectangles(d, w, ShapeInput, 0, 0, NULL, 0, ShapeSet, Unsorted);
+            XCloseDisplay(d);
+        }
+    }
     fprintf(stderr, "win32stub: SetWindowLong(%p, %d, 0x%X) -> 0\n", hWnd, nIndex, dwNewLong);
     return 0;
 }
