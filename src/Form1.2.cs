@@ -291,6 +291,8 @@ namespace SimpleMousePendantLoader
                 this.picno.Parent = this.Drag_Panel;
                 this.picno.Location = new Point(this.picno.Location.X - this.Drag_Panel.Left, this.picno.Location.Y - this.Drag_Panel.Top);
             }
+            // The designer wires only MouseDown; the drag itself follows the pointer here.
+            this.Drag_Panel.MouseMove += new MouseEventHandler(Drag_Panel_MouseMove);
             ConfigureLoaderScaleButton();
             if (this.Main != null)
             {

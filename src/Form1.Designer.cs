@@ -13,6 +13,25 @@ namespace SimpleMousePendantLoader
         /// <param name="disposing">如果应释放托管资源，为 true；否则为 false。</param>
         protected override void Dispose(bool disposing)
         {
+            if (disposing)
+            {
+                // The form's own timers are not in components, so they are released here.
+                foreach (System.Windows.Forms.Timer timer in new System.Windows.Forms.Timer[] { _gifTimer, dizzinessCheckTimer, btnTimer, btnTimer2, btnTimerPendant, loaderScaleTimer, _escResetTimer, cursorSwitchAnimationTimer })
+                {
+                    timer.Dispose();
+                }
+                Microsoft.Win32.SystemEvents.SessionEnding -= SystemEvents_SessionEnding;
+                StopMousePendant();
+                CloseObsCaptureWindow();
+                // Hidden before it is disposed, so no ghost icon stays in the tray.
+                cursorloader.Visible = false;
+                DisposeLoaderToolTip();
+                DisposeCursorPackButtonImages();
+                DisposeCursorPackCooldownTimer();
+                InvalidateScaledGifFrames();
+                DisposePreviewOwnedObjects();
+                DisposeApngAnimations();
+            }
             if (disposing && (components != null))
             {
                 components.Dispose();

@@ -1,0 +1,327 @@
+using System;
+using System.ComponentModel;
+using System.Drawing;
+using System.Linq;
+using System.Windows.Forms;
+using Microsoft.Win32;
+
+namespace SimpleMousePendantLoader
+{
+    public partial class Form1 : Form
+    {
+        private int closeFrame = 0;
+        private bool closeIsPressing = false;
+        private Point dragPanelMouseOffset = Point.Empty;
+
+        /// <summary>
+        /// A start hidden to the tray keeps the window invisible, whatever Application.Run asks,
+        /// until the tray shows it. The handle is still made so the form can be closed from the
+        /// tray before it was ever shown.
+        /// </summary>
+        protected override void SetVisibleCore(bool value)
+        {
+            if (!allowMainWindowVisible)
+            {
+                value = false;
+                if (!IsHandleCreated)
+                {
+                    CreateHandle();
+                    // Mono fires no timer until the main form has loaded, which happens in
+                    // OnCreateControl; .NET raises Load there only once the form is shown.
+                    OnCreateControl();
+                }
+            }
+
+            base.SetVisibleCore(value);
+        }
+
+        /// <summary>
+        /// True when any argument after the executable is "hidden", written as --hidden, -hidden
+        /// or /hidden.
+        /// </summary>
+        private bool HasStartupHiddenArgument()
+        {
+            return Environment.GetCommandLineArgs().Skip(1).Any(arg =>
+                string.Equals(arg.TrimStart('-', '/'), "hidden", StringComparison.OrdinalIgnoreCase));
+        }
+
+        private void DisableBackgroundRunInPreview()
+        {
+            // A preview never goes to the tray, so its run-in-background switch stays off.
+            picenable.Enabled = false;
+            textBox1.Enabled = false;
+            lblBackgroundRunHint.Enabled = false;
+        }
+
+        private void SystemEvents_SessionEnding(object sender, SessionEndingEventArgs e)
+        {
+            // Closing disposes the form, which stops the pendant and removes the tray icon.
+            Close();
+        }
+
+        private void Form1_Load(object sender, EventArgs e)
+        {
+        }
+
+        private void Main_Click(object sender, EventArgs e)
+        {
+        }
+
+        private void label1_Click(object sender, EventArgs e)
+        {
+        }
+
+        private void textBox1_TextChanged(object sender, EventArgs e)
+        {
+        }
+
+        private void textBox2_TextChanged(object sender, EventArgs e)
+        {
+        }
+
+        private void textBox5_TextChanged(object sender, EventArgs e)
+        {
+        }
+
+        private void imagesizenub_Click(object sender, EventArgs e)
+        {
+        }
+
+        // The size and rope sliders do their work in trackBarSize_ValueChanged and
+        // trackBarRope_ValueChanged.
+        private void trackBar1_Scroll(object sender, EventArgs e)
+        {
+        }
+
+        private void trackBar1_Scroll_1(object sender, EventArgs e)
+        {
+        }
+
+        // The designer wires this to picicon, the loader's icon picture, under the name that
+        // control had when the handler was made; the code gives the icon nothing to open.
+        private void pictureBox3_Click(object sender, EventArgs e)
+        {
+        }
+
+        // A cursor-only link row keeps its URL in Tag and opens it through its own handler, so
+        // these open the preview URLs only when no Tag is set, and a click opens a link once.
+        private void linkLabel1_LinkClicked_1(object sender, LinkLabelLinkClickedEventArgs e)
+        {
+            if (!(linkLabel1.Tag is string))
+            {
+                OpenCursorOnlyLink(previewLinkXUrl);
+            }
+        }
+
+        private void linkLabel2_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
+        {
+            if (!(linkLabel2.Tag is string))
+            {
+                OpenCursorOnlyLink(previewLinkBiliUrl);
+            }
+        }
+
+        private void linkLabel3_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
+        {
+            if (!(linkLabel3.Tag is string))
+            {
+                OpenCursorOnlyLink(previewLinkDownloadUrl);
+            }
+        }
+
+        private void pictureBox5_Click(object sender, EventArgs e)
+        {
+            if (!(pictureBox5.Tag is string))
+            {
+                OpenCursorOnlyLink(previewLinkDownloadUrl);
+            }
+        }
+
+        private void contextMenuStrip_Opening(object sender, CancelEventArgs e)
+        {
+        }
+
+        private void contextMenuStrip1_Click(object sender, EventArgs e)
+        {
+        }
+
+        private void mainToolStripMenuItem_Click(object sender, EventArgs e)
+        {
+            allowMainWindowVisible = true;
+            Show();
+            Activate();
+        }
+
+        private void cursorloader_MouseDoubleClick(object sender, MouseEventArgs e)
+        {
+            mainToolStripMenuItem_Click(sender, e);
+        }
+
+        private void exitToolStripMenuItem_Click(object sender, EventArgs e)
+        {
+            Close();
+        }
+
+        private void picenable_Click(object sender, EventArgs e)
+        {
+            switchOn = !switchOn;
+            Properties.Settings.Default.SwitchState = switchOn;
+            Properties.Settings.Default.Save();
+            btnTimer2.Start();
+        }
+
+        /// <summary>
+        /// Steps the run-in-background sprite one frame toward 0 (on) or 3 (off) and stops there.
+        /// </summary>
+        private void BtnTimer2_Tick(object sender, EventArgs e)
+        {
+            int targetFrame = switchOn ? 0 : 3;
+            if (animFrame2 != targetFrame)
+            {
+                animFrame2 += animFrame2 < targetFrame ? 1 : -1;
+                SetPictureBoxImage(picenable, GetFrame(enableSprite, 4, animFrame2));
+            }
+
+            if (animFrame2 == targetFrame)
+            {
+                btnTimer2.Stop();
+            }
+        }
+
+        private void btnPendantSwitch_Click(object sender, EventArgs e)
+        {
+            pendantVisible = !pendantVisible;
+            if (pendantVisible)
+            {
+                StartMousePendant();
+            }
+            else
+            {
+                StopMousePendant();
+            }
+
+            btnTimerPendant.Start();
+        }
+
+        /// <summary>
+        /// Steps the show-pendant sprite one frame toward 0 (shown) or 3 (hidden) and stops there.
+        /// </summary>
+        private void BtnTimerPendant_Tick(object sender, EventArgs e)
+        {
+            int targetFrame = pendantVisible ? 0 : 3;
+            if (animFramePendant != targetFrame)
+            {
+                animFramePendant += animFramePendant < targetFrame ? 1 : -1;
+                SetPictureBoxImage(btnPendantSwitch, GetFrame(pendantSwitchSprite, 4, animFramePendant));
+            }
+
+            if (animFramePendant == targetFrame)
+            {
+                btnTimerPendant.Stop();
+            }
+        }
+
+        /// <summary>
+        /// The close sprite has 3 frames. Pressing animates 0 to 2, and releasing animates back to
+        /// 0. The timer stops at either end.
+        /// </summary>
+        private void BtnTimer_Tick(object sender, EventArgs e)
+        {
+            if (closeIsPressing)
+            {
+                if (closeFrame < 2)
+                {
+                    closeFrame++;
+                }
+                else
+                {
+                    btnTimer.Stop();
+                }
+            }
+            else if (closeFrame > 0)
+            {
+                closeFrame--;
+            }
+            else
+            {
+                btnTimer.Stop();
+            }
+
+            SetPictureBoxImage(picno, GetFrame(closeSprite, 3, closeFrame));
+        }
+
+        // The close action runs in MouseClick alone, so one click acts once.
+        private void picno_Click(object sender, EventArgs e)
+        {
+        }
+
+        private void picno_MouseDown(object sender, MouseEventArgs e)
+        {
+            if (e.Button != MouseButtons.Left)
+            {
+                return;
+            }
+
+            closeIsPressing = true;
+            btnTimer.Start();
+        }
+
+        private void picno_MouseUp(object sender, MouseEventArgs e)
+        {
+            if (e.Button != MouseButtons.Left)
+            {
+                return;
+            }
+
+            closeIsPressing = false;
+            btnTimer.Start();
+        }
+
+        /// <summary>
+        /// With the run-in-background switch on, the window hides to the tray and the pendant
+        /// keeps running; otherwise the loader closes.
+        /// </summary>
+        private void picno_MouseClick(object sender, MouseEventArgs e)
+        {
+            if (e.Button != MouseButtons.Left)
+            {
+                return;
+            }
+
+            if (switchOn)
+            {
+                Hide();
+            }
+            else
+            {
+                Close();
+            }
+        }
+
+        private void Drag_Panel_Click(object sender, EventArgs e)
+        {
+        }
+
+        // The borderless window is dragged by its title strip. The pointer's offset from the
+        // window corner is kept from the press, so the window moves with the pointer.
+        private void Drag_Panel_MouseDown(object sender, MouseEventArgs e)
+        {
+            if (e.Button != MouseButtons.Left)
+            {
+                return;
+            }
+
+            dragPanelMouseOffset = new Point(Cursor.Position.X - Left, Cursor.Position.Y - Top);
+        }
+
+        private void Drag_Panel_MouseMove(object sender, MouseEventArgs e)
+        {
+            if (e.Button != MouseButtons.Left)
+            {
+                return;
+            }
+
+            Location = new Point(Cursor.Position.X - dragPanelMouseOffset.X, Cursor.Position.Y - dragPanelMouseOffset.Y);
+        }
+    }
+}
