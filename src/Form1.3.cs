@@ -339,6 +339,15 @@ namespace SimpleMousePendantLoader
                 textBox5.BringToFront();
             }
 
+            // The size and rope sliders stay above the description, where the designer put them.
+            foreach (Control slider in new Control[] { trackBarSize, imagesizenub, pictureBox6, trackBarRope, ropeLengthLabel, pictureBox7 })
+            {
+                if (slider != null)
+                {
+                    slider.BringToFront();
+                }
+            }
+
             if (pictureBox4 != null)
             {
                 pictureBox4.BringToFront();
