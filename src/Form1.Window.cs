@@ -170,22 +170,9 @@ namespace SimpleMousePendantLoader
             btnTimer2.Start();
         }
 
-        /// <summary>
-        /// Steps the run-in-background sprite one frame toward 0 (on) or 3 (off) and stops there.
-        /// </summary>
         private void BtnTimer2_Tick(object sender, EventArgs e)
         {
-            int targetFrame = switchOn ? 0 : 3;
-            if (animFrame2 != targetFrame)
-            {
-                animFrame2 += animFrame2 < targetFrame ? 1 : -1;
-                SetPictureBoxImage(picenable, GetFrame(enableSprite, 4, animFrame2));
-            }
-
-            if (animFrame2 == targetFrame)
-            {
-                btnTimer2.Stop();
-            }
+            StepSwitchSprite(ref animFrame2, switchOn, picenable, enableSprite, btnTimer2);
         }
 
         private void btnPendantSwitch_Click(object sender, EventArgs e)
@@ -203,21 +190,27 @@ namespace SimpleMousePendantLoader
             btnTimerPendant.Start();
         }
 
-        /// <summary>
-        /// Steps the show-pendant sprite one frame toward 0 (shown) or 3 (hidden) and stops there.
-        /// </summary>
         private void BtnTimerPendant_Tick(object sender, EventArgs e)
         {
-            int targetFrame = pendantVisible ? 0 : 3;
-            if (animFramePendant != targetFrame)
+            StepSwitchSprite(ref animFramePendant, pendantVisible, btnPendantSwitch, pendantSwitchSprite, btnTimerPendant);
+        }
+
+        /// <summary>
+        /// Steps a 4-frame switch sprite one frame toward 0 (on) or 3 (off) and stops its timer
+        /// there.
+        /// </summary>
+        private void StepSwitchSprite(ref int frame, bool on, PictureBox box, Bitmap sprite, Timer timer)
+        {
+            int targetFrame = on ? 0 : 3;
+            if (frame != targetFrame)
             {
-                animFramePendant += animFramePendant < targetFrame ? 1 : -1;
-                SetPictureBoxImage(btnPendantSwitch, GetFrame(pendantSwitchSprite, 4, animFramePendant));
+                frame += frame < targetFrame ? 1 : -1;
+                SetPictureBoxImage(box, GetFrame(sprite, 4, frame));
             }
 
-            if (animFramePendant == targetFrame)
+            if (frame == targetFrame)
             {
-                btnTimerPendant.Stop();
+                timer.Stop();
             }
         }
 
