@@ -393,6 +393,13 @@ namespace SimpleMousePendantLoader
                 cursorSizeMarkerSurface.BringToFront();
             }
 
+            // The designer put the restore button above the cursor size slider; the slider
+            // surface drawn over the slider must not cover it.
+            if (btnRestoreDefaultCursor != null)
+            {
+                btnRestoreDefaultCursor.BringToFront();
+            }
+
             if (lblCursorSizeValue != null)
             {
                 lblCursorSizeValue.BringToFront();
