@@ -282,6 +282,7 @@ namespace SimpleMousePendantLoader
             // whichever background image wins.
             bgImage = LoadGifResource("MainWindow") ?? global::SimpleMousePendantLoader.Properties.Resources.MainWindow;
             this.Size = bgImage.Size;
+            this.Main.Image = bgImage;
 
             this.AutoScaleMode = AutoScaleMode.None;
             // Reparenting keeps the on-screen position by turning the form coordinates into
