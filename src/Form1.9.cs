@@ -599,6 +599,17 @@ namespace SimpleMousePendantLoader
         [DllImport("user32.dll", SetLastError = true)]
         private static extern bool DestroyCursor(IntPtr hCursor);
 
+        private const int WM_HOTKEY = 0x0312;
+        private const int PendantHotKeyId = 1;
+        private const uint MOD_ALT = 0x0001;
+        private const uint MOD_CONTROL = 0x0002;
+
+        [DllImport("user32.dll", SetLastError = true)]
+        private static extern bool RegisterHotKey(IntPtr hWnd, int id, uint fsModifiers, uint vk);
+
+        [DllImport("user32.dll", SetLastError = true)]
+        private static extern bool UnregisterHotKey(IntPtr hWnd, int id);
+
         private sealed class CursorPackRegistryMap
         {
             public readonly string RegistryValueName;

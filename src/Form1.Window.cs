@@ -35,6 +35,30 @@ namespace SimpleMousePendantLoader
             base.SetVisibleCore(value);
         }
 
+        // Ctrl+Alt+H, shown under the show-pendant switch, clicks that switch from anywhere, the
+        // window hidden in the tray included. The hotkey belongs to the form's handle.
+        protected override void OnHandleCreated(EventArgs e)
+        {
+            base.OnHandleCreated(e);
+            RegisterHotKey(Handle, PendantHotKeyId, MOD_CONTROL | MOD_ALT, (uint)Keys.H);
+        }
+
+        protected override void OnHandleDestroyed(EventArgs e)
+        {
+            UnregisterHotKey(Handle, PendantHotKeyId);
+            base.OnHandleDestroyed(e);
+        }
+
+        protected override void WndProc(ref Message m)
+        {
+            if (m.Msg == WM_HOTKEY && m.WParam.ToInt32() == PendantHotKeyId)
+            {
+                btnPendantSwitch_Click(this, EventArgs.Empty);
+            }
+
+            base.WndProc(ref m);
+        }
+
         /// <summary>
         /// True when any argument after the executable is "hidden", written as --hidden, -hidden
         /// or /hidden.

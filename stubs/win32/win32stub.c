@@ -5,14 +5,17 @@
  *
  * It does the plain thing and no more: the pointer position comes from the X server, cursor
  * metrics are 32 px at 96 dpi, and calls that would change the system only print one line with
- * their arguments on stderr and report success.
+ * their arguments on stderr and report success. Hotkeys are grabbed on the X root window, and a
+ * press posts WM_HOTKEY to the window that registered it.
  *
  * Strings from Mono's Unicode marshalling are UTF-16 (wchar_t here is 4 bytes, so uint16_t is
  * used); Ansi strings arrive as UTF-8.
  */
 #include <X11/Xlib.h>
+#include <X11/keysym.h>
 #include <X11/extensions/shape.h>
 #include <errno.h>
+#include <poll.h>
 #include <pthread.h>
 #include <stdint.h>
 #include <stdio.h>
@@ -32,6 +35,12 @@ typedef struct { BOOL fIcon; int32_t xHotspot, yHotspot; void *hbmMask, *hbmColo
 #define SM_CYCURSOR 14
 #define CURSOR_SHOWING 1
 #define ERROR_FILE_NOT_FOUND 2
+#define WM_HOTKEY 0x0312
+#define MOD_ALT 0x1
+#define MOD_CONTROL 0x2
+#define MOD_SHIFT 0x4
+#define MOD_WIN 0x8
+#define MAX_HOTKEYS 64
 
 /* The one cursor handle GetCursorInfo reports, and the handles handed out for loaded things. */
 #define CURSOR_HANDLE ((void *)0x10001)
@@ -225,6 +234,114 @@ int SetWindowLong(void *hWnd, int nIndex, int dwNewLong)
     }
     fprintf(stderr, "win32stub: SetWindowLong(%p, %d, 0x%X) -> 0\n", hWnd, nIndex, dwNewLong);
     return 0;
+}
+
+/* Hotkeys are grabbed through a connection of their own, which one thread reads; the lock guards
+   the connection and the table. Caps Lock and Num Lock (Mod2) are grabbed too, so neither stops
+   a hotkey. A press posts WM_HOTKEY as Mono's X11 driver reads a posted message: a ClientMessage
+   of type _SWF_PostMessageAtom carrying hwnd, message, wParam and lParam. */
+typedef struct { void *hwnd; int id; KeyCode keycode; unsigned int mods; long lparam; } HOTKEY;
+static HOTKEY hotkeys[MAX_HOTKEYS];
+static int hotkey_count;
+static Display *hotkey_display;
+static Atom post_message_atom;
+static pthread_mutex_t hotkey_lock = PTHREAD_MUTEX_INITIALIZER;
+static const unsigned int lock_masks[] = { 0, LockMask, Mod2Mask, LockMask | Mod2Mask };
+static int grab_failed;
+
+static int note_grab_error(Display *d, XErrorEvent *e)
+{
+    grab_failed = 1;
+    return 0;
+}
+
+static void *hotkey_thread(void *unused)
+{
+    struct pollfd fd = { ConnectionNumber(hotkey_display), POLLIN, 0 };
+    for (;;) {
+        pthread_mutex_lock(&hotkey_lock);
+        while (XPending(hotkey_display)) {
+            XEvent event;
+            XNextEvent(hotkey_display, &event);
+            for (int i = 0; event.type == KeyPress && i < hotkey_count; i++) {
+                if (hotkeys[i].keycode != event.xkey.keycode || hotkeys[i].mods != (event.xkey.state & ~(LockMask | Mod2Mask)))
+                    continue;
+                XEvent message;
+                memset(&message, 0, sizeof(message));
+                message.xclient.type = ClientMessage;
+                message.xclient.window = (Window)(uintptr_t)hotkeys[i].hwnd;
+                message.xclient.message_type = post_message_atom;
+                message.xclient.format = 32;
+                message.xclient.data.l[0] = (long)(uintptr_t)hotkeys[i].hwnd;
+                message.xclient.data.l[1] = WM_HOTKEY;
+                message.xclient.data.l[2] = hotkeys[i].id;
+                message.xclient.data.l[3] = hotkeys[i].lparam;
+                XSendEvent(hotkey_display, message.xclient.window, False, 0, &message);
+                XFlush(hotkey_display);
+            }
+        }
+        pthread_mutex_unlock(&hotkey_lock);
+        /* The timeout also picks up events that XSync in RegisterHotKey queued. */
+        poll(&fd, 1, 100);
+    }
+    return NULL;
+}
+
+/* Letters and digits, whose virtual-key codes are their upper-case ASCII codes. A combination
+   already registered, here or by another X client, fails as on Windows. */
+BOOL RegisterHotKey(void *hWnd, int id, UINT fsModifiers, UINT vk)
+{
+    BOOL ok = 0;
+    pthread_mutex_lock(&hotkey_lock);
+    if (!hotkey_display && (hotkey_display = XOpenDisplay(NULL)) != NULL) {
+        pthread_t thread;
+        post_message_atom = XInternAtom(hotkey_display, "_SWF_PostMessageAtom", False);
+        pthread_create(&thread, NULL, hotkey_thread, NULL);
+        pthread_detach(thread);
+    }
+    KeySym sym = vk >= 'A' && vk <= 'Z' ? XK_a + (vk - 'A') : (vk >= '0' && vk <= '9' ? XK_0 + (vk - '0') : NoSymbol);
+    KeyCode keycode = hotkey_display && sym != NoSymbol ? XKeysymToKeycode(hotkey_display, sym) : 0;
+    unsigned int mods = (fsModifiers & MOD_ALT ? Mod1Mask : 0) | (fsModifiers & MOD_CONTROL ? ControlMask : 0)
+        | (fsModifiers & MOD_SHIFT ? ShiftMask : 0) | (fsModifiers & MOD_WIN ? Mod4Mask : 0);
+    ok = keycode != 0 && hotkey_count < MAX_HOTKEYS;
+    for (int i = 0; ok && i < hotkey_count; i++)
+        ok = hotkeys[i].keycode != keycode || hotkeys[i].mods != mods;
+    if (ok) {
+        Window root = DefaultRootWindow(hotkey_display);
+        XErrorHandler previous = XSetErrorHandler(note_grab_error);
+        grab_failed = 0;
+        for (int i = 0; i < 4; i++)
+            XGrabKey(hotkey_display, keycode, mods | lock_masks[i], root, False, GrabModeAsync, GrabModeAsync);
+        XSync(hotkey_display, False);
+        for (int i = 0; grab_failed && i < 4; i++)
+            XUngrabKey(hotkey_display, keycode, mods | lock_masks[i], root);
+        XSync(hotkey_display, False);
+        XSetErrorHandler(previous);
+        ok = !grab_failed;
+    }
+    if (ok)
+        hotkeys[hotkey_count++] = (HOTKEY){ hWnd, id, keycode, mods, (long)((fsModifiers & 0xFFFF) | (vk << 16)) };
+    pthread_mutex_unlock(&hotkey_lock);
+    fprintf(stderr, "win32stub: RegisterHotKey(%p, %d, 0x%X, 0x%X) -> %s\n", hWnd, id, fsModifiers, vk, ok ? "TRUE" : "FALSE");
+    return ok;
+}
+
+BOOL UnregisterHotKey(void *hWnd, int id)
+{
+    BOOL ok = 0;
+    pthread_mutex_lock(&hotkey_lock);
+    for (int i = 0; !ok && i < hotkey_count; i++) {
+        if (hotkeys[i].hwnd != hWnd || hotkeys[i].id != id)
+            continue;
+        for (int j = 0; j < 4; j++)
+            XUngrabKey(hotkey_display, hotkeys[i].keycode, hotkeys[i].mods | lock_masks[j], DefaultRootWindow(hotkey_display));
+        XFlush(hotkey_display);
+        hotkeys[i] = hotkeys[--hotkey_count];
+        ok = 1;
+    }
+    pthread_mutex_unlock(&hotkey_lock);
+    fprintf(stderr, "win32stub: UnregisterHotKey(%p, %d) -> %s\n", hWnd, id, ok ? "TRUE" : "FALSE");
+    return ok;
 }
 
 /* shcore */

@@ -104,6 +104,113 @@ namespace SimpleMousePendantLoader.Tests
         }
 
         [Fact]
+        public void PendantHotKey_ShowsThePendantAndASecondPressHidesIt()
+        {
+            using (Form1 form = new Form1())
+            {
+                Message hotKey = Message.Create(form.Handle, 0x0312, new IntPtr(Reflect.Get<int>(typeof(Form1), "PendantHotKeyId")), IntPtr.Zero);
+
+                Reflect.Call(form, "WndProc", hotKey);
+                Assert.True(Reflect.Get<bool>(form, "pendantVisible"));
+                Assert.True(Reflect.Get<PendantOverlayForm>(form, "_overlayForm").Visible);
+                Assert.True(Reflect.Get<Timer>(form, "btnTimerPendant").Enabled);
+
+                Reflect.Call(form, "WndProc", hotKey);
+                Assert.False(Reflect.Get<bool>(form, "pendantVisible"));
+                Assert.Null(Reflect.Get<PendantOverlayForm>(form, "_overlayForm"));
+            }
+        }
+
+        [Fact]
+        public void ScaleButton_DoublesTheWindowAndItsControlsAndASecondClickRestoresThem()
+        {
+            using (Form1 form = new Form1())
+            {
+                form.Show();
+                Control scale = Reflect.Get<Control>(form, "picLoaderScale");
+                Control title = Reflect.Get<Control>(form, "textBox2");
+                Size size = form.Size;
+                Rectangle bounds = title.Bounds;
+                MouseEventArgs click = new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0);
+
+                Reflect.Call(scale, "OnMouseClick", click);
+                Assert.Equal(new Size(size.Width * 2, size.Height * 2), form.Size);
+                Assert.Equal(new Rectangle(bounds.X * 2, bounds.Y * 2, bounds.Width * 2, bounds.Height * 2), title.Bounds);
+
+                Reflect.Call(scale, "OnMouseClick", click);
+                Assert.Equal(size, form.Size);
+                Assert.Equal(bounds, title.Bounds);
+            }
+        }
+
+        [Fact]
+        public void TopRowToggles_TurnOffTheMiddleClickHitAndSwitchToTheCommonAnchors()
+        {
+            using (Form1 form = new Form1())
+            {
+                // A hit knocks the pendant out to the right; the first physics step hangs the rope.
+                Reflect.Call(form, "UpdatePhysics", 1f / 120f);
+                float restX = Reflect.Get<float>(form, "ballX");
+                PressMiddleButton(form);
+                Assert.True(Reflect.Get<float>(form, "ballX") > restX + 10f);
+                float knockedX = Reflect.Get<float>(form, "ballX");
+                Reflect.Call(Reflect.Get<Control>(form, "Chit2"), "OnClick", EventArgs.Empty);
+                PressMiddleButton(form);
+                Assert.Equal(knockedX, Reflect.Get<float>(form, "ballX"));
+
+                Control cursorPoint = Reflect.Get<Control>(form, "Cursorpoint2");
+                PointF custom = AnchorFor(form, "cursor_normal");
+                Reflect.Call(cursorPoint, "OnClick", EventArgs.Empty);
+                Assert.True(Reflect.Get<bool>(form, "useCursorImagePresetAnchorCoordinates"));
+                Assert.NotEqual(custom, AnchorFor(form, "cursor_normal"));
+                Reflect.Call(cursorPoint, "OnClick", EventArgs.Empty);
+                Assert.Equal(custom, AnchorFor(form, "cursor_normal"));
+            }
+        }
+
+        [Fact]
+        public void DragPanel_MovesTheWindowByThePointersTravel()
+        {
+            using (Form1 form = new Form1())
+            {
+                form.Show();
+                form.Location = new Point(100, 100);
+                Control drag = Reflect.Get<Control>(form, "Drag_Panel");
+                MouseEventArgs left = new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0);
+
+                Cursor.Position = new Point(150, 120);
+                Reflect.Call(drag, "OnMouseDown", left);
+                Cursor.Position = new Point(230, 90);
+                Reflect.Call(drag, "OnMouseMove", left);
+                Assert.Equal(new Point(180, 70), form.Location);
+            }
+        }
+
+        [Fact]
+        public void Preview_UsesItsTitleAndLocationKeepsTheTraySwitchOffAndSavesNoSlider()
+        {
+            Settings.Default.ImageSize = 48;
+            Settings.Default.Save();
+            Form1PreviewOptions options = LoadDefaultOptions();
+            options.WindowTitle = " Preview title ";
+            options.HasPreviewWindowLocation = true;
+            options.PreviewWindowLeft = 123;
+            options.PreviewWindowTop = 45;
+            using (Form1 form = new Form1(options))
+            {
+                form.Show();
+                Assert.Equal("Preview title", form.Text);
+                Assert.Equal(new Point(123, 45), form.Location);
+                Assert.False(Reflect.Get<Control>(form, "picenable").Enabled);
+
+                Reflect.Get<TrackBar>(form, "trackBarSize").Value = 60;
+                Settings.Default.Reload();
+                Assert.Equal(60, Reflect.Get<int>(form, "_imageSize"));
+                Assert.Equal(48, Settings.Default.ImageSize);
+            }
+        }
+
+        [Fact]
         public void Sliders_SetThePendantSizeAndRopeLengthAndSaveThem()
         {
             Settings.Default.ImageSize = 48;
@@ -177,6 +284,23 @@ namespace SimpleMousePendantLoader.Tests
             return new PointF(
                 (float)Reflect.Call(form, "GetCursorRopeOffsetXForCurrentState") + (float)Reflect.Call(form, "GetCursorCustomOffsetXForCurrentState"),
                 (float)Reflect.Call(form, "GetCursorRopeOffsetYForCurrentState") + (float)Reflect.Call(form, "GetCursorCustomOffsetYForCurrentState"));
+        }
+
+        // Mono's X11 driver answers Control.MouseButtons from this field, which its pointer
+        // events keep; a test sets it to hold the middle button for one pendant tick.
+        private static void PressMiddleButton(Form1 form)
+        {
+            Type driver = typeof(Control).Assembly.GetType("System.Windows.Forms.XplatUIX11");
+            Reflect.Set(driver, "MouseState", MouseButtons.Middle);
+            try
+            {
+                Reflect.Call(form, "CheckMouseHitInput");
+            }
+            finally
+            {
+                Reflect.Set(driver, "MouseState", MouseButtons.None);
+                Reflect.Call(form, "CheckMouseHitInput");
+            }
         }
 
         private Form1PreviewOptions LoadDefaultOptions()
