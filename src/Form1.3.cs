@@ -512,33 +512,9 @@ namespace SimpleMousePendantLoader
             return null;
         }
 
-        /// <summary>
-        /// The sprite has 3 frames. Pressing animates 0 to 2, and releasing animates back to 0. The
-        /// timer stops at either end.
-        /// </summary>
         private void LoaderScaleTimer_Tick(object sender, EventArgs e)
         {
-            if (loaderScaleIsPressing)
-            {
-                if (loaderScaleFrame < 2)
-                {
-                    loaderScaleFrame++;
-                }
-                else
-                {
-                    loaderScaleTimer.Stop();
-                }
-            }
-            else if (loaderScaleFrame > 0)
-            {
-                loaderScaleFrame--;
-            }
-            else
-            {
-                loaderScaleTimer.Stop();
-            }
-
-            SetPictureBoxImage(picLoaderScale, GetFrame(loaderScaleSprite, 3, loaderScaleFrame));
+            StepPressSprite(ref loaderScaleFrame, loaderScaleIsPressing, picLoaderScale, loaderScaleSprite, loaderScaleTimer);
         }
 
         private void picLoaderScale_MouseDown(object sender, MouseEventArgs e)

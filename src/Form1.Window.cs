@@ -238,33 +238,38 @@ namespace SimpleMousePendantLoader
             }
         }
 
-        /// <summary>
-        /// The close sprite has 3 frames. Pressing animates 0 to 2, and releasing animates back to
-        /// 0. The timer stops at either end.
-        /// </summary>
         private void BtnTimer_Tick(object sender, EventArgs e)
         {
-            if (closeIsPressing)
+            StepPressSprite(ref closeFrame, closeIsPressing, picno, closeSprite, btnTimer);
+        }
+
+        /// <summary>
+        /// Steps a 3-frame button sprite: pressing animates 0 to 2, and releasing animates back to
+        /// 0. The timer stops at either end.
+        /// </summary>
+        private void StepPressSprite(ref int frame, bool pressing, PictureBox box, Bitmap sprite, Timer timer)
+        {
+            if (pressing)
             {
-                if (closeFrame < 2)
+                if (frame < 2)
                 {
-                    closeFrame++;
+                    frame++;
                 }
                 else
                 {
-                    btnTimer.Stop();
+                    timer.Stop();
                 }
             }
-            else if (closeFrame > 0)
+            else if (frame > 0)
             {
-                closeFrame--;
+                frame--;
             }
             else
             {
-                btnTimer.Stop();
+                timer.Stop();
             }
 
-            SetPictureBoxImage(picno, GetFrame(closeSprite, 3, closeFrame));
+            SetPictureBoxImage(box, GetFrame(sprite, 3, frame));
         }
 
         // The close action runs in MouseClick alone, so one click acts once.
