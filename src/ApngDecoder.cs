@@ -72,9 +72,12 @@ namespace SimpleMousePendantLoader
                     return false;
 
                 animation = Decode(data);
-                // When decoding succeeds but yields zero frames, the method still returns false
-                // and leaves an empty animation in the out parameter.
-                return animation != null && animation.Frames.Count > 0;
+                if (animation != null && animation.Frames.Count > 0)
+                    return true;
+                if (animation != null)
+                    animation.Dispose();
+                animation = null;
+                return false;
             }
             catch
             {
@@ -120,8 +123,6 @@ namespace SimpleMousePendantLoader
                         ihdrData = chunkData;
                         imageWidth = (int)ReadUInt32BigEndian(chunkData, 0);
                         imageHeight = (int)ReadUInt32BigEndian(chunkData, 4);
-                        // IHDR must come before any IDAT without fcTL. Otherwise the default frame
-                        // is built with a 0x0 size and clamped to 1x1.
                         continue;
                     }
 
@@ -144,9 +145,10 @@ namespace SimpleMousePendantLoader
                     if (type == "IDAT")
                     {
                         imageDataStarted = true;
-                        if (currentFrame == null)
-                            currentFrame = CreateDefaultFrameBuilder(imageWidth, imageHeight);
-                        currentFrame.ImageDataChunks.Add(chunkData);
+                        // IDAT before any fcTL is the default image alone, the static fallback,
+                        // and not part of the animation.
+                        if (currentFrame != null)
+                            currentFrame.ImageDataChunks.Add(chunkData);
                         continue;
                     }
 
@@ -248,11 +250,15 @@ namespace SimpleMousePendantLoader
                         previousBitmap.Dispose();
                 }
             }
+            catch
+            {
+                // Frames already added belong to result, which is not returned.
+                result.Dispose();
+                throw;
+            }
             finally
             {
-                // Disposes whichever canvas is current, possibly a restored snapshot. If an
-                // exception is thrown, frames already added belong to result, which is not
-                // returned.
+                // Disposes whichever canvas is current, possibly a restored snapshot.
                 displayBitmap.Dispose();
             }
 
@@ -330,19 +336,6 @@ namespace SimpleMousePendantLoader
             result.DisposeOp = data[24];
             result.BlendOp = data[25];
             return result;
-        }
-
-        private static FrameBuilder CreateDefaultFrameBuilder(int width, int height)
-        {
-            FrameBuilder frame = new FrameBuilder();
-            frame.Width = Math.Max(1, width);
-            frame.Height = Math.Max(1, height);
-            frame.XOffset = 0;
-            frame.YOffset = 0;
-            frame.DelayMs = 100;
-            frame.DisposeOp = 0;
-            frame.BlendOp = 0;
-            return frame;
         }
 
         /// <summary>

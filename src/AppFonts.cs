@@ -81,14 +81,16 @@ namespace SimpleMousePendantLoader
                 string.Equals(root.Name, "numPendantAnchorOffsetX", StringComparison.OrdinalIgnoreCase) ||
                 string.Equals(root.Name, "numPendantAnchorOffsetY", StringComparison.OrdinalIgnoreCase) ||
                 string.Equals(root.Name, "txtProductionList", StringComparison.OrdinalIgnoreCase) ? 1f : defaultScale;
+            // Children go first: one with no font of its own still reads this control's unscaled
+            // font, not the scaled one set below.
+            foreach (Control child in root.Controls)
+                Apply(child, defaultScale);
             // The existing size is scaled again. Calling Apply twice on the same tree doubles the
             // size each time (10 → 20 → 40 px).
             root.Font = Create(style, size, scale);
             // Scroll bars keep their fore colour; every other control gets white text.
             if (!(root is ScrollBar))
                 root.ForeColor = Color.White;
-            foreach (Control child in root.Controls)
-                Apply(child, defaultScale);
         }
 
         public static void Apply(ToolStrip strip)
@@ -97,11 +99,12 @@ namespace SimpleMousePendantLoader
                 return;
             FontStyle style = strip.Font == null ? FontStyle.Regular : strip.Font.Style;
             float size = strip.Font == null ? Size : strip.Font.Size;
+            // Items go first, so one with no font of its own reads the strip's unscaled font.
+            foreach (ToolStripItem item in strip.Items)
+                Apply(item);
             // Tool strips always use the default Scale, with no exceptions by name.
             strip.Font = Create(style, size);
             strip.ForeColor = Color.White;
-            foreach (ToolStripItem item in strip.Items)
-                Apply(item);
         }
 
         private static void Apply(ToolStripItem item)
@@ -110,13 +113,14 @@ namespace SimpleMousePendantLoader
                 return;
             FontStyle style = item.Font == null ? FontStyle.Regular : item.Font.Style;
             float size = item.Font == null ? Size : item.Font.Size;
+            ToolStripDropDownItem menuItem = item as ToolStripDropDownItem;
+            if (menuItem != null)
+            {
+                foreach (ToolStripItem child in menuItem.DropDownItems)
+                    Apply(child);
+            }
             item.Font = Create(style, size);
             item.ForeColor = Color.White;
-            ToolStripDropDownItem menuItem = item as ToolStripDropDownItem;
-            if (menuItem == null)
-                return;
-            foreach (ToolStripItem child in menuItem.DropDownItems)
-                Apply(child);
         }
 
         private static void EnsureLoaded()

@@ -177,7 +177,7 @@ namespace SimpleMousePendantLoader
             }
             else
             {
-                AppFonts.Apply(this, RopeSegmentBendOverlapPixels);
+                AppFonts.Apply(this, 1.5f);
                 AppFonts.Apply(contextMenuStrip1);
             }
             ApplyLoaderFixedPixelUi();

@@ -799,8 +799,10 @@ namespace SimpleMousePendantLoader
             }
 
             // The previous font is disposed only if it is not the captured base font. The base
-            // instance is reused every time the scale returns to 1.
+            // instance is reused every time the scale returns to 1. A font read from the parent is
+            // not the control's own, and the parent still draws with it.
             Font oldFont = control.Font != null && !ReferenceEquals(control.Font, baseFont)
+                && (control.Parent == null || !ReferenceEquals(control.Font, control.Parent.Font))
                 ? control.Font
                 : null;
             if (Math.Abs(scale - 1f) < 0.001f)
@@ -1171,6 +1173,12 @@ namespace SimpleMousePendantLoader
             // timer-driven rendering. This is skipped while the form is disposing.
             if (smoothOverlayEnabled && !IsDisposed && !Disposing)
             {
+                // Capture output depends on the overlay, as when the overlay is turned off.
+                if (obsCaptureEnabled)
+                {
+                    SetGameCaptureOutputEnabled(false);
+                }
+
                 StopSmoothRenderingLoop();
                 smoothOverlayEnabled = false;
                 UpdateSmoothOverlayToggleVisual();

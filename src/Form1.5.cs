@@ -44,10 +44,14 @@ namespace SimpleMousePendantLoader
                 Controls.Add(cursorSizeSliderSurface);
             }
 
-            // The surface copies the TrackBar's bounds and visibility before the TrackBar is
-            // hidden. Hiding it first would copy Visible = false and leave the slider invisible.
+            // The surface copies the TrackBar's bounds, and shows if the TrackBar still shows,
+            // before the TrackBar is hidden. A later call finds the TrackBar hidden already and
+            // keeps the surface's own visibility.
             cursorSizeSliderSurface.Bounds = trackBarCursorSize.Bounds;
-            cursorSizeSliderSurface.Visible = trackBarCursorSize.Visible;
+            if (trackBarCursorSize.Visible)
+            {
+                cursorSizeSliderSurface.Visible = true;
+            }
             trackBarCursorSize.Visible = false;
             RenderCursorSizeSlider();
             // The surface is brought to the front before the marker surface is made. The marker
@@ -416,6 +420,17 @@ namespace SimpleMousePendantLoader
                 }
             }
 
+            // The resource getters make new bitmaps on every call.
+            if (track != null)
+            {
+                track.Dispose();
+            }
+
+            if (thumb != null)
+            {
+                thumb.Dispose();
+            }
+
             SetPictureBoxImage(cursorSizeSliderSurface, composed);
             RenderCursorSizeMarkers();
         }
@@ -452,8 +467,11 @@ namespace SimpleMousePendantLoader
                 List<int> snapValues = GetCursorSizeSnapValues();
                 if (snapValues.Count > 0)
                 {
-                    Bitmap thumb = Properties.Resources.Cursor_Slider_Thumb;
-                    Rectangle thumbBounds = UiImageTrimmer.GetOpaqueBounds(thumb);
+                    Rectangle thumbBounds;
+                    using (Bitmap thumb = Properties.Resources.Cursor_Slider_Thumb)
+                    {
+                        thumbBounds = UiImageTrimmer.GetOpaqueBounds(thumb);
+                    }
                     int thumbWidth = thumbBounds.IsEmpty ? 0 : Math.Max(1, (int)Math.Round(thumbBounds.Width * loaderUiScale));
                     int markerWidth = Math.Max(2, (int)Math.Round(2f * loaderUiScale));
                     int markerHeight = height;
@@ -521,8 +539,11 @@ namespace SimpleMousePendantLoader
                 return;
             }
 
-            Bitmap thumb = Properties.Resources.Cursor_Slider_Thumb;
-            Rectangle thumbBounds = UiImageTrimmer.GetOpaqueBounds(thumb);
+            Rectangle thumbBounds;
+            using (Bitmap thumb = Properties.Resources.Cursor_Slider_Thumb)
+            {
+                thumbBounds = UiImageTrimmer.GetOpaqueBounds(thumb);
+            }
             int thumbWidth = thumbBounds.IsEmpty ? 0 : Math.Max(1, (int)Math.Round(thumbBounds.Width * loaderUiScale));
             // maxX is at least 1, so the division below never divides by zero when the surface is
             // no wider than the thumb.

@@ -1767,8 +1767,7 @@ namespace SimpleMousePendantLoader
         }
 
         /// <summary>
-        /// Matched on the lowercased code. "es-419" and "nb-no" are not listed here, so they fall
-        /// back to English.
+        /// Matched on the lowercased code. "nb-no" is not listed here, so it falls back to English.
         /// </summary>
         private static string GetBackgroundRunHintText(string language)
         {
@@ -1784,7 +1783,7 @@ namespace SimpleMousePendantLoader
                 case "it-it": return "Nascosto nell'area di notifica";
                 case "de-de": return "Im Infobereich ausblenden";
                 case "es-es":
-                case "es-mx": return "Ocultar en la bandeja del sistema";
+                case "es-419": return "Ocultar en la bandeja del sistema";
                 case "pt-br":
                 case "pt-pt": return "Ocultar na bandeja do sistema";
                 case "nl-nl": return "Verbergen in het systeemvak";
@@ -2705,8 +2704,10 @@ namespace SimpleMousePendantLoader
         /// </summary>
         private static string GetDefaultImageReference(string imageKey, string language)
         {
-            if (string.Equals(language, "ru-RU", StringComparison.OrdinalIgnoreCase) && LoadResourceImage(imageKey + "_ru") != null)
+            Image russianImage = string.Equals(language, "ru-RU", StringComparison.OrdinalIgnoreCase) ? LoadResourceImage(imageKey + "_ru") : null;
+            if (russianImage != null)
             {
+                russianImage.Dispose();
                 return imageKey + "_ru";
             }
 

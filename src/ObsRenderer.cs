@@ -615,6 +615,9 @@ namespace SimpleMousePendantLoader
                 using (ObsCaptureForm captureForm = new ObsCaptureForm())
                 {
                     captureForm.FormClosed += CaptureForm_FormClosed;
+                    // The handle is made before the form is published, so a Dispose right after
+                    // Start can already post the close that the message loop below runs.
+                    IntPtr handle = captureForm.Handle;
                     bool shouldRun;
                     // Checked under the lock because Dispose may already have run before the form
                     // existed; the form is not published then, and the thread exits.

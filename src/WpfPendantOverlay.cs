@@ -228,9 +228,9 @@ namespace SimpleMousePendantLoader
                 return;
             }
 
-            // The texture's WPF width in units is divided by the DPI scale again, so the drawn
-            // width follows the texture's pixel size.
-            double width = Math.Max(1.0, ropeSource.Width / dpiScaleX);
+            // The texture's pixel width is divided by the DPI scale, so the drawn width follows
+            // the texture's pixel size whatever resolution the image file records.
+            double width = Math.Max(1.0, ropeSource.PixelWidth / dpiScaleX);
             for (int i = 1; i < state.RopePoints.Length; ++i)
             {
                 Point start = ToPoint(state.RopePoints[i - 1]);
@@ -266,9 +266,11 @@ namespace SimpleMousePendantLoader
             Size pendantSize = new Size(
                 SnapLength(state.PendantDrawSize.Width, dpiScaleX),
                 SnapLength(state.PendantDrawSize.Height, dpiScaleY));
+            // The anchor offset is rounded to whole pixels with no 1-pixel floor: it may be zero
+            // or negative.
             Point drawTopLeft = new Point(
-                -pendantSize.Width * 0.5 - SnapLength(state.PendantAnchorOffset.X, dpiScaleX),
-                -pendantSize.Height * 0.5 - SnapLength(state.PendantAnchorOffset.Y, dpiScaleY));
+                -pendantSize.Width * 0.5 - Math.Round(state.PendantAnchorOffset.X) / dpiScaleX,
+                -pendantSize.Height * 0.5 - Math.Round(state.PendantAnchorOffset.Y) / dpiScaleY);
             // The pivot is rounded to a whole device pixel so the pendant does not shimmer as it
             // moves by fractions.
             Point pendantLocation = SnapPoint(ToScreenPoint(state.PendantX, state.PendantY));

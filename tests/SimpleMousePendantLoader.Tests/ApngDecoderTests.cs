@@ -44,6 +44,25 @@ namespace SimpleMousePendantLoader.Tests
         }
 
         [Fact]
+        public void TryDecode_LeavesOutADefaultImageThatPrecedesTheFirstFrameControl()
+        {
+            // Cutting the first fcTL (38 bytes after the signature, IHDR and acTL) leaves the green
+            // IDAT as the default image alone, outside the animation.
+            byte[] apng = PngTestData.Apng(4, 4, PngTestData.Frame(0, 0, 4, 4, Green), PngTestData.Frame(0, 0, 4, 4, Red));
+            byte[] data = new byte[apng.Length - 38];
+            Array.Copy(apng, data, 53);
+            Array.Copy(apng, 91, data, 53, data.Length - 53);
+
+            ApngAnimation animation;
+            Assert.True(ApngDecoder.TryDecode(data, out animation));
+            using (animation)
+            {
+                Assert.Single(animation.Frames);
+                Assert.Equal(Red.ToArgb(), animation.Frames[0].Bitmap.GetPixel(0, 0).ToArgb());
+            }
+        }
+
+        [Fact]
         public void TryDecode_RefusesPlainPngsAndBrokenData()
         {
             byte[] plain = PngTestData.PlainPng(2, 2, Red);

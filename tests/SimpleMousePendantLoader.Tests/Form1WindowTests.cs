@@ -47,7 +47,12 @@ namespace SimpleMousePendantLoader.Tests
                 Assert.Equal(Localization.Text("loader.showPendant.zh"), Reflect.Get<Control>(form, "textBox2").Text);
                 Assert.Equal(Localization.Text("loader.menu.main"), Reflect.Get<ToolStripItem>(form, "mainToolStripMenuItem").Text);
                 Assert.Equal(Localization.Text("loader.menu.exit"), Reflect.Get<ToolStripItem>(form, "exitToolStripMenuItem").Text);
-                Assert.Same(Reflect.Get<ContextMenuStrip>(form, "contextMenuStrip1"), Reflect.Get<NotifyIcon>(form, "cursorloader").ContextMenuStrip);
+                ContextMenuStrip menu = Reflect.Get<ContextMenuStrip>(form, "contextMenuStrip1");
+                Assert.Same(menu, Reflect.Get<NotifyIcon>(form, "cursorloader").ContextMenuStrip);
+                // label1 and the menu items have no font of their own: each is scaled once, to its
+                // parent's size.
+                Assert.Equal(form.Font.Size, Reflect.Get<Control>(form, "label1").Font.Size);
+                Assert.Equal(menu.Font.Size, Reflect.Get<ToolStripItem>(form, "exitToolStripMenuItem").Font.Size);
             }
         }
 

@@ -108,6 +108,16 @@ namespace SimpleMousePendantLoader.Tests
             }
         }
 
+        [Fact]
+        public void CaptureHost_DisposedRightAfterStartClosesItsWindowAndEndsItsThread()
+        {
+            ObsCaptureHost host = new ObsCaptureHost(null);
+            host.Start();
+            System.Threading.Thread thread = Reflect.Get<System.Threading.Thread>(host, "thread");
+            host.Dispose();
+            Assert.True(thread.Join(5000));
+        }
+
         private static ObsPendantRenderState PendantAt(Image image, float x, float y)
         {
             ObsPendantRenderState state = new ObsPendantRenderState();
