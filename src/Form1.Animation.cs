@@ -237,7 +237,7 @@ namespace SimpleMousePendantLoader
 
         private void PreloadScaledGifFrames()
         {
-            // Same fit size as the pendant drawing (Form1.7 TryGetPhysicsEngine2PendantCenter).
+            // Same fit size as the pendant drawing in RenderOverlayFrame.
             foreach (GifConfig config in _gifConfigs.Values)
                 EnsureScaledGifFrames(config, config.GifImage, GetAspectFitSize(config.GifImage, _imageSize * 2f));
         }
