@@ -848,7 +848,7 @@ namespace SimpleMousePendantLoader
                 trackBarCursorSize = new TrackBar();
                 trackBarCursorSize.Name = "trackBarCursorSize";
                 trackBarCursorSize.Location = new Point(255, 356);
-                trackBarCursorSize.Size = new Size(100, RopeForegroundBlackGuard);
+                trackBarCursorSize.Size = new Size(100, 24);
                 // ValueChanged is wired only at creation, so a slider that already exists doesn't
                 // get a second handler.
                 trackBarCursorSize.ValueChanged += trackBarCursorSize_ValueChanged;

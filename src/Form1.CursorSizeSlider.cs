@@ -637,7 +637,7 @@ namespace SimpleMousePendantLoader
             button.ForeColor = Color.White;
             button.FlatStyle = FlatStyle.Flat;
             button.FlatAppearance.BorderSize = 0;
-            button.FlatAppearance.BorderColor = Color.FromArgb(LoaderTopToggleY, LoaderTopToggleY, 90);
+            button.FlatAppearance.BorderColor = Color.FromArgb(70, 70, 90);
             button.FlatAppearance.MouseOverBackColor = Color.FromArgb(26, 23, 45);
             button.FlatAppearance.MouseDownBackColor = DimColor(Color.FromArgb(26, 23, 45), 0.7f);
             button.TextAlign = ContentAlignment.MiddleCenter;
@@ -961,7 +961,7 @@ namespace SimpleMousePendantLoader
 
             trackBar.AutoSize = false;
             // All three sliders share the same scaled height.
-            trackBar.Height = ScaleLoaderValue(RopeForegroundBlackGuard);
+            trackBar.Height = ScaleLoaderValue(24);
             trackBar.BackColor = Color.FromArgb(26, 23, 45);
         }
 

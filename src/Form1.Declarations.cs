@@ -184,7 +184,7 @@ namespace SimpleMousePendantLoader
                 int thumbH = viewHeight * viewHeight / Math.Max(viewHeight, contentHeight);
                 // Clamped to at least 18 px so a very long text still leaves a grabbable thumb,
                 // and to at most the view height.
-                thumbH = Math.Max(18, Math.Min(viewHeight, thumbH));
+                thumbH = Math.Max(DescriptionScrollBoxConstants.MinimumScrollThumbHeight, Math.Min(viewHeight, thumbH));
                 scrollThumb.Height = thumbH;
 
                 // At least 1 so the thumb never divides by zero when it fills the whole track.

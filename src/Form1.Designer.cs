@@ -114,7 +114,7 @@ namespace SimpleMousePendantLoader
             this.linkLabel1.AutoSize = true;
             this.linkLabel1.BackColor = System.Drawing.Color.FromArgb(26, 23, 45);
             this.linkLabel1.Font = new System.Drawing.Font("Fusion Pixel 10px Mono zh_hans", 10F, System.Drawing.FontStyle.Bold);
-            this.linkLabel1.LinkColor = System.Drawing.Color.FromArgb(OverlayCanvasShrinkHysteresis, OverlayCanvasShrinkHysteresis, 255);
+            this.linkLabel1.LinkColor = System.Drawing.Color.FromArgb(128, 128, 255);
             this.linkLabel1.Location = new System.Drawing.Point(58, 358);
             this.linkLabel1.Name = "linkLabel1";
             this.linkLabel1.Size = new System.Drawing.Size(43, 20);
@@ -128,7 +128,7 @@ namespace SimpleMousePendantLoader
             this.linkLabel2.AutoSize = true;
             this.linkLabel2.BackColor = System.Drawing.Color.FromArgb(26, 23, 45);
             this.linkLabel2.Font = new System.Drawing.Font("Fusion Pixel 10px Mono zh_hans", 10F, System.Drawing.FontStyle.Bold);
-            this.linkLabel2.LinkColor = System.Drawing.Color.FromArgb(OverlayCanvasShrinkHysteresis, OverlayCanvasShrinkHysteresis, 255);
+            this.linkLabel2.LinkColor = System.Drawing.Color.FromArgb(128, 128, 255);
             this.linkLabel2.Location = new System.Drawing.Point(58, 328);
             this.linkLabel2.Name = "linkLabel2";
             this.linkLabel2.Size = new System.Drawing.Size(41, 20);
@@ -142,7 +142,7 @@ namespace SimpleMousePendantLoader
             this.linkLabel3.AutoSize = true;
             this.linkLabel3.BackColor = System.Drawing.Color.FromArgb(26, 23, 45);
             this.linkLabel3.Font = new System.Drawing.Font("Fusion Pixel 10px Mono zh_hans", 10F, System.Drawing.FontStyle.Bold);
-            this.linkLabel3.LinkColor = System.Drawing.Color.FromArgb(OverlayCanvasShrinkHysteresis, OverlayCanvasShrinkHysteresis, 255);
+            this.linkLabel3.LinkColor = System.Drawing.Color.FromArgb(128, 128, 255);
             this.linkLabel3.Location = new System.Drawing.Point(58, 388);
             this.linkLabel3.Name = "linkLabel3";
             this.linkLabel3.Size = new System.Drawing.Size(85, 20);
@@ -160,26 +160,26 @@ namespace SimpleMousePendantLoader
             // 
             // contextMenuStrip1
             // 
-            this.contextMenuStrip1.ImageScalingSize = new System.Drawing.Size(RopeForegroundBlackGuard, RopeForegroundBlackGuard);
+            this.contextMenuStrip1.ImageScalingSize = new System.Drawing.Size(24, 24);
             this.contextMenuStrip1.Items.AddRange(new System.Windows.Forms.ToolStripItem[] {
             this.mainToolStripMenuItem,
             this.exitToolStripMenuItem});
             this.contextMenuStrip1.Name = "contextMenuStrip1";
-            this.contextMenuStrip1.Size = new System.Drawing.Size(125, OverlayCanvasGrowStep);
+            this.contextMenuStrip1.Size = new System.Drawing.Size(125, 64);
             this.contextMenuStrip1.Opening += new System.ComponentModel.CancelEventHandler(this.contextMenuStrip_Opening);
             this.contextMenuStrip1.Click += new System.EventHandler(this.contextMenuStrip1_Click);
             // 
             // mainToolStripMenuItem
             // 
             this.mainToolStripMenuItem.Name = "mainToolStripMenuItem";
-            this.mainToolStripMenuItem.Size = new System.Drawing.Size(124, DIZZY_DURATION);
+            this.mainToolStripMenuItem.Size = new System.Drawing.Size(124, 30);
             this.mainToolStripMenuItem.Text = "Main";
             this.mainToolStripMenuItem.Click += new System.EventHandler(this.mainToolStripMenuItem_Click);
             // 
             // exitToolStripMenuItem
             // 
             this.exitToolStripMenuItem.Name = "exitToolStripMenuItem";
-            this.exitToolStripMenuItem.Size = new System.Drawing.Size(124, DIZZY_DURATION);
+            this.exitToolStripMenuItem.Size = new System.Drawing.Size(124, 30);
             this.exitToolStripMenuItem.Text = "Exit";
             this.exitToolStripMenuItem.Click += new System.EventHandler(this.exitToolStripMenuItem_Click);
             // 后台运行
@@ -214,7 +214,7 @@ namespace SimpleMousePendantLoader
             this.trackBarSize.Maximum = 150;
             this.trackBarSize.Minimum = 16;
             this.trackBarSize.Name = "trackBarSize";
-            this.trackBarSize.Size = new System.Drawing.Size(145, RopeForegroundBlackGuard);
+            this.trackBarSize.Size = new System.Drawing.Size(145, 24);
             this.trackBarSize.TabIndex = 17;
             this.trackBarSize.TickStyle = System.Windows.Forms.TickStyle.None;
             this.trackBarSize.Value = 16;
@@ -241,7 +241,7 @@ namespace SimpleMousePendantLoader
             this.trackBarRope.Maximum = 40;
             this.trackBarRope.Minimum = 16;
             this.trackBarRope.Name = "trackBarRope";
-            this.trackBarRope.Size = new System.Drawing.Size(145, RopeForegroundBlackGuard);
+            this.trackBarRope.Size = new System.Drawing.Size(145, 24);
             this.trackBarRope.TabIndex = 20;
             this.trackBarRope.TickStyle = System.Windows.Forms.TickStyle.None;
             this.trackBarRope.Value = 16;
@@ -266,7 +266,7 @@ namespace SimpleMousePendantLoader
             this.textBox2.Location = new System.Drawing.Point(182, 129);
             this.textBox2.Name = "textBox2";
             this.textBox2.Size = new System.Drawing.Size(207, 28);
-            this.textBox2.TabIndex = RopeForegroundBlackGuard;
+            this.textBox2.TabIndex = 24;
             this.textBox2.Text = "显示挂件";
             this.textBox2.TextAlign = System.Drawing.ContentAlignment.MiddleLeft;
             this.textBox2.TextChanged += new System.EventHandler(this.textBox2_TextChanged);
@@ -292,7 +292,7 @@ namespace SimpleMousePendantLoader
             this.trackBarCursorSize.Maximum = MaximumCursorBaseSize;
             this.trackBarCursorSize.Minimum = 16;
             this.trackBarCursorSize.Name = "trackBarCursorSize";
-            this.trackBarCursorSize.Size = new System.Drawing.Size(183, RopeForegroundBlackGuard);
+            this.trackBarCursorSize.Size = new System.Drawing.Size(183, 24);
             this.trackBarCursorSize.TabIndex = 29;
             this.trackBarCursorSize.TickFrequency = 8;
             this.trackBarCursorSize.Value = CursorBaseSizeTierOrigin;
@@ -303,7 +303,7 @@ namespace SimpleMousePendantLoader
             this.lblCursorSizeValue.Location = new System.Drawing.Point(289, 392);
             this.lblCursorSizeValue.Name = "lblCursorSizeValue";
             this.lblCursorSizeValue.Size = new System.Drawing.Size(60, 16);
-            this.lblCursorSizeValue.TabIndex = DIZZY_DURATION;
+            this.lblCursorSizeValue.TabIndex = 30;
             this.lblCursorSizeValue.Text = "32px";
             this.lblCursorSizeValue.TextAlign = System.Drawing.ContentAlignment.MiddleLeft;
 
@@ -318,9 +318,9 @@ namespace SimpleMousePendantLoader
             this.lblCursorSizeBase.TextAlign = System.Drawing.ContentAlignment.MiddleLeft;
 
             this.btnRestoreDefaultCursor.BackColor = System.Drawing.Color.FromArgb(26, 23, 45);
-            this.btnRestoreDefaultCursor.FlatAppearance.BorderColor = System.Drawing.Color.FromArgb(LoaderTopToggleY, LoaderTopToggleY, 90);
-            this.btnRestoreDefaultCursor.FlatAppearance.MouseDownBackColor = System.Drawing.Color.FromArgb(18, 16, CursorBaseSizeTierOrigin);
-            this.btnRestoreDefaultCursor.FlatAppearance.MouseOverBackColor = System.Drawing.Color.FromArgb(36, ObsCaptureFrameIntervalMs, 55);
+            this.btnRestoreDefaultCursor.FlatAppearance.BorderColor = System.Drawing.Color.FromArgb(70, 70, 90);
+            this.btnRestoreDefaultCursor.FlatAppearance.MouseDownBackColor = System.Drawing.Color.FromArgb(18, 16, 32);
+            this.btnRestoreDefaultCursor.FlatAppearance.MouseOverBackColor = System.Drawing.Color.FromArgb(36, 33, 55);
             this.btnRestoreDefaultCursor.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
             this.btnRestoreDefaultCursor.Font = new System.Drawing.Font("Fusion Pixel 10px Mono zh_hans", 8F, System.Drawing.FontStyle.Bold);
             this.btnRestoreDefaultCursor.ForeColor = System.Drawing.Color.White;
@@ -338,9 +338,9 @@ namespace SimpleMousePendantLoader
             // 启用自定义指针包
             this.btnInstallCursorPack.BackColor = System.Drawing.Color.FromArgb(26, 23, 45);
             this.btnInstallCursorPack.FlatAppearance.BorderSize = 0;
-            this.btnInstallCursorPack.FlatAppearance.BorderColor = System.Drawing.Color.FromArgb(LoaderTopToggleY, LoaderTopToggleY, 90);
-            this.btnInstallCursorPack.FlatAppearance.MouseDownBackColor = System.Drawing.Color.FromArgb(18, 16, CursorBaseSizeTierOrigin);
-            this.btnInstallCursorPack.FlatAppearance.MouseOverBackColor = System.Drawing.Color.FromArgb(36, ObsCaptureFrameIntervalMs, 55);
+            this.btnInstallCursorPack.FlatAppearance.BorderColor = System.Drawing.Color.FromArgb(70, 70, 90);
+            this.btnInstallCursorPack.FlatAppearance.MouseDownBackColor = System.Drawing.Color.FromArgb(18, 16, 32);
+            this.btnInstallCursorPack.FlatAppearance.MouseOverBackColor = System.Drawing.Color.FromArgb(36, 33, 55);
             this.btnInstallCursorPack.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
             this.btnInstallCursorPack.Font = new System.Drawing.Font("Fusion Pixel 10px Mono zh_hans", 8F, System.Drawing.FontStyle.Bold);
             this.btnInstallCursorPack.ForeColor = System.Drawing.Color.White;
@@ -404,7 +404,7 @@ namespace SimpleMousePendantLoader
             this.pictureBox5.Image = global::SimpleMousePendantLoader.Properties.Resources.morecursor;
             this.pictureBox5.Location = new System.Drawing.Point(28, 386);
             this.pictureBox5.Name = "pictureBox5";
-            this.pictureBox5.Size = new System.Drawing.Size(RopeForegroundBlackGuard, RopeForegroundBlackGuard);
+            this.pictureBox5.Size = new System.Drawing.Size(24, 24);
             this.pictureBox5.SizeMode = System.Windows.Forms.PictureBoxSizeMode.StretchImage;
             this.pictureBox5.TabIndex = 10;
             this.pictureBox5.TabStop = false;
@@ -415,7 +415,7 @@ namespace SimpleMousePendantLoader
             this.pictureBox4.Image = global::SimpleMousePendantLoader.Properties.Resources.bilibili;
             this.pictureBox4.Location = new System.Drawing.Point(28, 326);
             this.pictureBox4.Name = "pictureBox4";
-            this.pictureBox4.Size = new System.Drawing.Size(RopeForegroundBlackGuard, RopeForegroundBlackGuard);
+            this.pictureBox4.Size = new System.Drawing.Size(24, 24);
             this.pictureBox4.SizeMode = System.Windows.Forms.PictureBoxSizeMode.StretchImage;
             this.pictureBox4.TabIndex = 7;
             this.pictureBox4.TabStop = false;
@@ -425,7 +425,7 @@ namespace SimpleMousePendantLoader
             this.pictureBox3.Image = global::SimpleMousePendantLoader.Properties.Resources.x;
             this.pictureBox3.Location = new System.Drawing.Point(28, 356);
             this.pictureBox3.Name = "pictureBox3";
-            this.pictureBox3.Size = new System.Drawing.Size(RopeForegroundBlackGuard, RopeForegroundBlackGuard);
+            this.pictureBox3.Size = new System.Drawing.Size(24, 24);
             this.pictureBox3.SizeMode = System.Windows.Forms.PictureBoxSizeMode.StretchImage;
             this.pictureBox3.TabIndex = 6;
             this.pictureBox3.TabStop = false;

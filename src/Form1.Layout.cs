@@ -8,38 +8,36 @@ namespace SimpleMousePendantLoader
     /// <summary>
     /// Sizes shared by the generated description box.
     /// </summary>
-    internal static class FormFoundationConstants
+    internal static class DescriptionScrollBoxConstants
     {
         /// <summary>
         /// The shortest the description scroll thumb gets, so it stays grabbable on long text.
         /// </summary>
-        public const int SimplePendantNavyErrorPixels = 18;
+        public const int MinimumScrollThumbHeight = 18;
     }
 
     public partial class Form1 : Form
     {
         /// <summary>
-        /// Used both as the top offset of the small top-row toggles inside Main (they sit between
-        /// Drag_Panel, which ends at 59, and picicon at 85) and as the red and green channel of
-        /// the cursor-pack button border.
+        /// The top offset of the small top-row toggles inside Main (they sit between Drag_Panel,
+        /// which ends at 59, and picicon at 85).
         /// </summary>
         private const int LoaderTopToggleY = 70;
 
         /// <summary>
-        /// Used both as a size (the 24 px link icons, slider heights, menu image size) and as the
-        /// channel limit below which a rope texture pixel counts as black foreground.
+        /// The channel limit below which a rope texture pixel counts as black foreground.
         /// </summary>
         private const int RopeForegroundBlackGuard = 24;
 
         /// <summary>
         /// Pixels the preview description moves per wheel notch.
         /// </summary>
-        private const int SmoothDescriptionScrollWheelStep = 40;
+        private const int DescriptionScrollWheelStep = 40;
 
         /// <summary>
         /// How long the pointer rests on a control before its loader tooltip shows.
         /// </summary>
-        private const int CursorAutoRepairToggleDebounceMilliseconds = 500;
+        private const int LoaderToolTipDelayMilliseconds = 500;
 
         private Bitmap loaderScaleSprite;
         private int loaderScaleFrame = 0;

@@ -196,7 +196,7 @@ namespace SimpleMousePendantLoader
             scrollThumb.Width = 6;
             scrollThumb.Left = 2;
             scrollThumb.Top = 0;
-            scrollThumb.Height = RopeForegroundBlackGuard;
+            scrollThumb.Height = 24;
             scrollThumb.Parent = scrollTrack;
 
             int scrollY = 0;
@@ -224,7 +224,7 @@ namespace SimpleMousePendantLoader
                 // The thumb is proportional to the visible fraction of the content, with a
                 // constant as its lower bound so it stays grabbable on long text. For example,
                 // 90*90/180 gives 45.
-                int thumbHeight = Math.Max(FormFoundationConstants.SimplePendantNavyErrorPixels,
+                int thumbHeight = Math.Max(DescriptionScrollBoxConstants.MinimumScrollThumbHeight,
                     descPanel.Height * descPanel.Height / contentHeight);
                 int trackHeight = Math.Max(1, scrollTrack.Height);
                 // The thumb's travel is the track height minus the thumb height, mapped linearly
@@ -240,7 +240,7 @@ namespace SimpleMousePendantLoader
             {
                 // Any positive Delta scrolls up by one fixed step, and any other Delta scrolls
                 // down, whatever its size. updateScroll clamps the result back into 0..maxScroll.
-                scrollY -= e.Delta > 0 ? SmoothDescriptionScrollWheelStep : -SmoothDescriptionScrollWheelStep;
+                scrollY -= e.Delta > 0 ? DescriptionScrollWheelStep : -DescriptionScrollWheelStep;
                 updateScroll();
             };
             descPanel.MouseWheel += wheelScroll;
@@ -272,7 +272,7 @@ namespace SimpleMousePendantLoader
 
                 int contentHeight = Math.Max(descPanel.Height, descText.Height + 4);
                 int maxScroll = Math.Max(0, contentHeight - descPanel.Height);
-                int thumbHeight = Math.Max(FormFoundationConstants.SimplePendantNavyErrorPixels,
+                int thumbHeight = Math.Max(DescriptionScrollBoxConstants.MinimumScrollThumbHeight,
                     descPanel.Height * descPanel.Height / Math.Max(1, contentHeight));
                 int travel = Math.Max(1, scrollTrack.Height - thumbHeight);
                 int nowScreenY = scrollThumb.PointToScreen(new Point(e.X, e.Y)).Y;
@@ -757,9 +757,9 @@ namespace SimpleMousePendantLoader
 
         private float GetNextLoaderUiScale()
         {
-            // This toggles between 1x and 2x. Any scale under the threshold constant goes to 2,
-            // and anything else goes back to 1.
-            return loaderUiScale < RopeSegmentBendOverlapPixels ? 2f : 1f;
+            // This toggles between 1x and 2x. Any scale under 1.5 goes to 2, and anything else
+            // goes back to 1.
+            return loaderUiScale < 1.5f ? 2f : 1f;
         }
 
         private Size GetLoaderTopToggleSize()
@@ -860,7 +860,7 @@ namespace SimpleMousePendantLoader
             }
 
             loaderToolTipTimer.Stop();
-            loaderToolTipTimer.Interval = CursorAutoRepairToggleDebounceMilliseconds;
+            loaderToolTipTimer.Interval = LoaderToolTipDelayMilliseconds;
             loaderToolTipTimer.Tick -= LoaderToolTipTimer_Tick;
             loaderToolTipTimer.Tick += LoaderToolTipTimer_Tick;
         }

@@ -792,9 +792,8 @@ namespace SimpleMousePendantLoader
                     return _cachedWindowClassName;
                 }
 
-                // MaximumCursorBaseSize is reused as the class-name buffer capacity, and longer
-                // names are truncated.
-                StringBuilder cls = new StringBuilder(MaximumCursorBaseSize);
+                // Longer class names are truncated.
+                StringBuilder cls = new StringBuilder(256);
                 GetClassName(hwnd, cls, cls.Capacity);
                 _cachedWindowClassHandle = hwnd;
                 _cachedWindowClassName = cls.ToString();
@@ -1015,19 +1014,17 @@ namespace SimpleMousePendantLoader
             }
 
             int horizontalDirection = 1;
-            // Random ranges reuse unrelated constants as bounds; Random.Next excludes the upper
-            // bound, so the lower constant must stay below the upper one or Next throws.
-            float displacement = _hitRandom.Next(MaximumCursorSizeTier, DIZZY_DURATION);
+            float displacement = _hitRandom.Next(15, 30);
             float impulse = _hitRandom.Next(120, 220);
             float lift = _hitRandom.Next(-300, 160);
 
             ropeX[hitNode] += horizontalDirection * displacement;
             // Shifting the old position opposite the push gives the node an implied velocity of
             // impulse per second on the next Verlet step, scaled by the substep length.
-            ropeOldX[hitNode] -= horizontalDirection * impulse * MaxPhysicsSubstep;
-            ropeOldY[hitNode] -= lift * MaxPhysicsSubstep;
-            ropeVX[hitNode] = (ropeX[hitNode] - ropeOldX[hitNode]) / MaxPhysicsSubstep;
-            ropeVY[hitNode] = (ropeY[hitNode] - ropeOldY[hitNode]) / MaxPhysicsSubstep;
+            ropeOldX[hitNode] -= horizontalDirection * impulse * FixedPhysicsStep;
+            ropeOldY[hitNode] -= lift * FixedPhysicsStep;
+            ropeVX[hitNode] = (ropeX[hitNode] - ropeOldX[hitNode]) / FixedPhysicsStep;
+            ropeVY[hitNode] = (ropeY[hitNode] - ropeOldY[hitNode]) / FixedPhysicsStep;
             ballX = ropeX[hitNode];
             ballY = ropeY[hitNode];
             // Resync velocity from the new Verlet positions so the velocity arrays and

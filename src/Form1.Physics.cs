@@ -188,7 +188,7 @@ namespace SimpleMousePendantLoader
             for (int i = 1; i < particleCount; i++)
             {
                 float restLength = physicsEngine2Rods[i - 1].Length;
-                angle += Engine2MinimumMass;
+                angle += 0.1f;
                 ropeX[i] = ropeX[i - 1] + (float)Math.Sin(angle) * restLength;
                 ropeY[i] = ropeY[i - 1] + (float)Math.Cos(angle) * restLength;
                 // Each point's old X is set back by i × 1.4 px, which gives points farther down a
@@ -412,7 +412,7 @@ namespace SimpleMousePendantLoader
             if (index >= GetPendantPointIndex()) { return Math.Max(Engine2MinimumMass, massBall); }
             if (index == 1) { return Math.Max(Engine2MinimumMass, massNode * 1.9f); }
             return Math.Max(Engine2MinimumMass,
-            massNode * Math.Max(0.72f, Engine3StretchGuardRatio - index * 0.045f));
+            massNode * Math.Max(0.72f, 1.15f - index * 0.045f));
         }
 
         private float UpdatePhysicsEngine2FallGravityBoost(int pendantIndex, float dt)
@@ -536,7 +536,7 @@ namespace SimpleMousePendantLoader
             if (index >= pendantIndex) { return Math.Max(Engine2MinimumMass, massBall); }
             if (index == 1) { return Math.Max(Engine2MinimumMass, massNode * 1.9f); }
             return Math.Max(Engine2MinimumMass,
-            massNode * Math.Max(0.72f, Engine3StretchGuardRatio - index * 0.045f));
+            massNode * Math.Max(0.72f, 1.15f - index * 0.045f));
         }
 
         private int GetPhysicsEngine2ConstraintIterations(float anchorMoveX, float anchorMoveY)

@@ -22,7 +22,6 @@ namespace SimpleMousePendantLoader
         private static extern bool SetProcessDPIAware();
 
         private const float DefaultDpi = 96f;
-        private const float RopeSegmentBendOverlapPixels = 1.5f;
 
         private Image bgImage;
         private bool switchOn = false; 
