@@ -3,11 +3,8 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Drawing.Imaging;
-using System.Drawing.Text;
 using System.IO;
 using System.IO.Compression;
-using System.Security.AccessControl;
-using System.Security.Principal;
 using System.Windows.Forms;
 using File = System.IO.File;
 

@@ -1,34 +1,11 @@
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.Drawing;
-using System.IO.Compression;
 using System.Linq;
-using System.Threading;
 using System.Windows.Forms;
 using System.Windows.Media;
-using System.Xml.Serialization;
-using System.Drawing.Imaging;
 using Color = System.Drawing.Color;
 using Timer = System.Windows.Forms.Timer;
-using MediaLineCap = System.Windows.Media.PenLineCap;
-using MediaLineJoin = System.Windows.Media.PenLineJoin;
-using MediaMatrix = System.Windows.Media.Matrix;
-using MediaBrush = System.Windows.Media.Brush;
-using WpfColor = System.Windows.Media.Color;
-using WpfPoint = System.Windows.Point;
-using WpfRectangle = System.Windows.Rect;
-using WpfSize = System.Windows.Size;
-using WpfThickness = System.Windows.Thickness;
-using WpfImageSource = System.Windows.Media.ImageSource;
-using WpfBitmapSource = System.Windows.Media.Imaging.BitmapSource;
-using WpfBitmapImage = System.Windows.Media.Imaging.BitmapImage;
-using WpfBitmapFrame = System.Windows.Media.Imaging.BitmapFrame;
-using WpfImage = System.Windows.Controls.Image;
-using WpfControl = System.Windows.Controls.Control;
-using WpfCanvas = System.Windows.Controls.Canvas;
-using WpfControls = System.Windows.Controls;
-using WpfPoints = System.Windows.Media.PointCollection;
 
 namespace SimpleMousePendantLoader
 {

@@ -11,7 +11,6 @@ using System.Text;
 using System.Windows.Forms;
 using System.Xml;
 using Microsoft.Win32;
-using Application = System.Windows.Forms.Application;
 using Path = System.IO.Path;
 
 namespace SimpleMousePendantLoader

@@ -3,11 +3,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.Windows.Forms;
-using System.Linq;
-using System.IO.Compression; 
-using System.Runtime.CompilerServices;
-using Microsoft.Win32;
-using SystemICons = System.Drawing.SystemIcons;
 
 namespace SimpleMousePendantLoader
 {

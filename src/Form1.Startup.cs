@@ -8,7 +8,6 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using Microsoft.Win32;
-using System.Xml.Serialization;
 using Point = System.Drawing.Point;
 
 namespace SimpleMousePendantLoader

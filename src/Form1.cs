@@ -1,15 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
-using System.Drawing.Imaging;
 using System.Text;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
-using System.Media;
-using System.IO.Compression;
 using System.Xml;
-using System.Xml.Serialization;
-using System.Linq;
 using System.Globalization;
 using Microsoft.Win32;
 namespace SimpleMousePendantLoader
