@@ -86,8 +86,7 @@ namespace SimpleMousePendantLoader
 
         private static Cursor LoadHandCursor()
         {
-            Cursor configuredCursor = TryLoadCursorFromUserScheme("Hand");
-            return configuredCursor ?? Cursors.Hand;
+            return TryLoadCursorFromUserScheme("Hand") ?? Cursors.Hand;
         }
 
         private static Cursor TryLoadCursorFromUserScheme(string valueName)
@@ -141,9 +140,7 @@ namespace SimpleMousePendantLoader
             // e.g. "arrow.cur,1" becomes "arrow.cur".
             if (!File.Exists(expanded) && expanded.Contains(","))
             {
-                string[] commaParts = expanded.Split(',');
-                string candidate = commaParts[0].Trim().Trim('"');
-                expanded = candidate;
+                expanded = expanded.Split(',')[0].Trim().Trim('"');
             }
 
             // Bare names are tried under the Windows Cursors folder, but the relative path is kept

@@ -252,8 +252,7 @@ namespace SimpleMousePendantLoader
                 host.Controls.Add(picCursorSizeText);
             }
 
-            Rectangle bounds = ScaleLoaderRectangle(CursorOnlySizeTextBounds, loaderUiScale);
-            picCursorSizeText.Bounds = bounds;
+            picCursorSizeText.Bounds = ScaleLoaderRectangle(CursorOnlySizeTextBounds, loaderUiScale);
             if (picCursorSizeText.Image == null)
             {
                 picCursorSizeText.Image =
@@ -735,7 +734,7 @@ namespace SimpleMousePendantLoader
             Image fittedImage = picIconSource == null
                 ? null
                 : CreateCrispPictureIcon(picIconSource, runtimePicIconSize);
-            picicon.Image = fittedImage ?? picIconSource ?? global::SimpleMousePendantLoader.Properties.Resources.o6aaaaa;
+            picicon.Image = fittedImage ?? picIconSource ?? Properties.Resources.o6aaaaa;
             // CenterImage shows the pre-fitted bitmap at exactly 1:1, so no second resample blurs
             // it.
             picicon.SizeMode = PictureBoxSizeMode.CenterImage;

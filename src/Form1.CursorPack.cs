@@ -38,7 +38,7 @@ namespace SimpleMousePendantLoader
         private int cursorSwitchAnimationFrame = 0;
         // Stopwatch ticks of the last toggle start; 0 means no toggle yet.
         private long cursorPackToggleLastTimestamp = 0;
-        private System.Windows.Forms.Timer cursorPackCooldownTimer = null;
+        private Timer cursorPackCooldownTimer = null;
         private bool cursorPackToggleInProgress = false;
         private bool loaderCursorPackApplied = false;
         private int lastAppliedLoaderCursorBaseSize = 0;

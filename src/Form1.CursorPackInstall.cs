@@ -16,9 +16,9 @@ namespace SimpleMousePendantLoader
 {
     public partial class Form1 : Form
     {
-        // 需求保留（禁止恢复为 GraphicsUnit.Point）：
-        // 1. 加载器字体配置成 px，避免标题、按钮和解压提示在 125% / 175% DPI 下随着 Form / AutoScale 变大。
-        // 2. 这是加载器界面自己的绘制字体，只改这里的字体单位，不改外观，也不缩小阴影或文字。
+        // Loader fonts are made in pixels, not points, so titles, buttons and the extraction hint
+        // don't grow with the form's AutoScale at 125% / 175% DPI. Only the unit is set here; the
+        // look, the shadow and the text size stay the same.
         private Font CreateLoaderPixelFont(Font sourceFont)
         {
             FontFamily family = sourceFont != null ? sourceFont.FontFamily : FontFamily.GenericSansSerif;
@@ -185,8 +185,8 @@ namespace SimpleMousePendantLoader
         {
             try
             {
-                int smallIconWidth96 = GetSystemMetricsForDpi(SM_CXCURSOR, 96u);
-                if (smallIconWidth96 <= 0)
+                int cursorWidthAt96Dpi = GetSystemMetricsForDpi(SM_CXCURSOR, 96u);
+                if (cursorWidthAt96Dpi <= 0)
                 {
                     return cursorBaseSize;
                 }
@@ -195,17 +195,17 @@ namespace SimpleMousePendantLoader
                 // The DPI of the monitor under the mouse pointer is used, not the window's DPI, so
                 // the label follows the display the pointer is actually on.
                 GetCursorPos(ref cursorPoint);
-                uint effectiveDpi;
-                uint angularDpi;
-                GetCursorMonitorDpi(cursorPoint, out effectiveDpi, out angularDpi);
+                uint dpiX;
+                uint dpiY;
+                GetCursorMonitorDpi(cursorPoint, out dpiX, out dpiY);
 
-                int smallIconWidthForCurrentMonitor = GetSystemMetricsForDpi(SM_CXCURSOR, effectiveDpi);
-                if (smallIconWidthForCurrentMonitor <= 0)
+                int cursorWidthOnCursorMonitor = GetSystemMetricsForDpi(SM_CXCURSOR, dpiX);
+                if (cursorWidthOnCursorMonitor <= 0)
                 {
                     return cursorBaseSize;
                 }
 
-                int renderedSize = (int)Math.Round(cursorBaseSize * (double)smallIconWidthForCurrentMonitor / smallIconWidth96);
+                int renderedSize = (int)Math.Round(cursorBaseSize * (double)cursorWidthOnCursorMonitor / cursorWidthAt96Dpi);
                 return Math.Max(1, renderedSize);
             }
             catch
@@ -278,8 +278,7 @@ namespace SimpleMousePendantLoader
 
             try
             {
-                int cursorBaseSize = GetSelectedCursorBaseSize();
-                ToggleEmbeddedCursorPack(cursorBaseSize);
+                ToggleEmbeddedCursorPack(GetSelectedCursorBaseSize());
             }
             catch (Exception ex)
             {
@@ -1046,8 +1045,8 @@ namespace SimpleMousePendantLoader
         }
 
         /// <summary>
-        /// Points to the folder above the pack install directory, the same folder
-        /// GetCursorPackStateDirectory returns.
+        /// Points to the per-scheme folder above the pack install directory, one level below
+        /// GetCursorPackStateDirectory.
         /// </summary>
         private string GetLegacyPreviousCursorSnapshotPath()
         {

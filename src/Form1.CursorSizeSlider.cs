@@ -291,20 +291,20 @@ namespace SimpleMousePendantLoader
         private List<int> GetCursorSizeSnapValues()
         {
             List<int> values = new List<int>();
-            int maxInterpolationRate = GetCursorPackSourceSize();
+            int packSize = GetCursorPackSourceSize();
             // With no readable pack size the list is empty. The slider then has no ticks and no
             // snapping.
-            if (maxInterpolationRate <= 0)
+            if (packSize <= 0)
             {
                 return values;
             }
 
-            // baseDpi and currentDpi hold SM_CXCURSOR values, not DPI numbers. Only their ratio is
-            // used, to convert between on-screen pixels and base sizes.
-            int baseDpi = GetSystemMetricsForDpi(SM_CXCURSOR, 96);
-            if (baseDpi <= 0)
+            // Only the ratio of the two cursor widths is used, to convert between on-screen pixels
+            // and base sizes.
+            int baseCursorWidth = GetSystemMetricsForDpi(SM_CXCURSOR, 96);
+            if (baseCursorWidth <= 0)
             {
-                baseDpi = CursorBaseSizeTierOrigin;
+                baseCursorWidth = CursorBaseSizeTierOrigin;
             }
 
             Point cursorPosition = Point.Empty;
@@ -312,26 +312,26 @@ namespace SimpleMousePendantLoader
             uint dpiX;
             uint dpiY;
             GetCursorMonitorDpi(cursorPosition, out dpiX, out dpiY);
-            int currentDpi = GetSystemMetricsForDpi(SM_CXCURSOR, dpiX);
-            if (currentDpi <= 0)
+            int currentCursorWidth = GetSystemMetricsForDpi(SM_CXCURSOR, dpiX);
+            if (currentCursorWidth <= 0)
             {
-                currentDpi = baseDpi;
+                currentCursorWidth = baseCursorWidth;
             }
 
             // Each snap value is a base size that shows the pack's image at a whole multiple on
             // the current monitor. Example: the pack is 32 px, the metric is 32 at 96 and 48 on
-            // the cursor's monitor. Rate 1 gives round(32*32/48) = 21, rate 2 gives 43 and rate 3
-            // gives 64. The loop stops once the on-screen size passes MaximumCursorBaseSize scaled
-            // by 48/32.
-            for (int interpolationRate = 1; ; interpolationRate++)
+            // the cursor's monitor. Multiple 1 gives round(32*32/48) = 21, multiple 2 gives 43
+            // and multiple 3 gives 64. The loop stops once the on-screen size passes
+            // MaximumCursorBaseSize scaled by 48/32.
+            for (int multiple = 1; ; multiple++)
             {
-                int screenSize = maxInterpolationRate * interpolationRate;
-                if (screenSize > (MaximumCursorBaseSize * currentDpi / baseDpi))
+                int screenSize = packSize * multiple;
+                if (screenSize > (MaximumCursorBaseSize * currentCursorWidth / baseCursorWidth))
                 {
                     break;
                 }
 
-                int baseSize = (int)Math.Round(screenSize * (double)baseDpi / currentDpi);
+                int baseSize = (int)Math.Round(screenSize * (double)baseCursorWidth / currentCursorWidth);
                 // This continues rather than breaks. A higher multiple can still reach the
                 // slider's minimum of 16.
                 if (baseSize < 16)
@@ -360,13 +360,12 @@ namespace SimpleMousePendantLoader
                 return 0;
             }
 
-            int minX = 0;
             int maxX = Math.Max(0, imageWidth - thumbWidth);
             int range = Math.Max(1, trackBarCursorSize.Maximum - trackBarCursorSize.Minimum);
             // This is the inverse of the mouse mapping, and it uses the same left-edge thumb
             // positions as the thumb drawn in RenderCursorSizeSlider. That keeps the ticks lined
             // up with where the thumb lands on a snapped value.
-            return (int)Math.Round((cursorBaseSize - trackBarCursorSize.Minimum) * (double)(maxX - minX) / range);
+            return (int)Math.Round((cursorBaseSize - trackBarCursorSize.Minimum) * (double)maxX / range);
         }
 
         private void RenderCursorSizeSlider()
@@ -471,7 +470,6 @@ namespace SimpleMousePendantLoader
                     }
                     int thumbWidth = thumbBounds.IsEmpty ? 0 : Math.Max(1, (int)Math.Round(thumbBounds.Width * loaderUiScale));
                     int markerWidth = Math.Max(2, (int)Math.Round(2f * loaderUiScale));
-                    int markerHeight = height;
                     using (SolidBrush markerBrush = new SolidBrush(Color.FromArgb(122, 122, 122)))
                     {
                         for (int i = 0; i < snapValues.Count; i++)
@@ -487,7 +485,7 @@ namespace SimpleMousePendantLoader
                                 continue;
                             }
 
-                            graphics.FillRectangle(markerBrush, markerX, 0, markerWidth, markerHeight);
+                            graphics.FillRectangle(markerBrush, markerX, 0, markerWidth, height);
                         }
                     }
                 }
@@ -589,10 +587,10 @@ namespace SimpleMousePendantLoader
 
         private int GetSnapToleranceInBaseSize()
         {
-            int baseDpi = GetSystemMetricsForDpi(SM_CXCURSOR, 96);
-            if (baseDpi <= 0)
+            int baseCursorWidth = GetSystemMetricsForDpi(SM_CXCURSOR, 96);
+            if (baseCursorWidth <= 0)
             {
-                baseDpi = CursorBaseSizeTierOrigin;
+                baseCursorWidth = CursorBaseSizeTierOrigin;
             }
 
             Point cursorPosition = Point.Empty;
@@ -600,15 +598,15 @@ namespace SimpleMousePendantLoader
             uint dpiX;
             uint dpiY;
             GetCursorMonitorDpi(cursorPosition, out dpiX, out dpiY);
-            int currentDpi = GetSystemMetricsForDpi(SM_CXCURSOR, dpiX);
-            if (currentDpi <= 0)
+            int currentCursorWidth = GetSystemMetricsForDpi(SM_CXCURSOR, dpiX);
+            if (currentCursorWidth <= 0)
             {
-                currentDpi = baseDpi;
+                currentCursorWidth = baseCursorWidth;
             }
 
             // Sets snap reach at 5 on-screen pixels, expressed in base units. Example: 32/48 gives
             // round(3.33) = 3. It is never below 1.
-            int tolerance = (int)Math.Round(5d * baseDpi / currentDpi);
+            int tolerance = (int)Math.Round(5d * baseCursorWidth / currentCursorWidth);
             return Math.Max(1, tolerance);
         }
 

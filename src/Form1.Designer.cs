@@ -16,7 +16,7 @@ namespace SimpleMousePendantLoader
             if (disposing)
             {
                 // The form's own timers are not in components, so they are released here.
-                foreach (System.Windows.Forms.Timer timer in new System.Windows.Forms.Timer[] { _gifTimer, dizzinessCheckTimer, btnTimer, btnTimer2, btnTimerPendant, loaderScaleTimer, _escResetTimer, cursorSwitchAnimationTimer })
+                foreach (System.Windows.Forms.Timer timer in new System.Windows.Forms.Timer[] { _gifTimer, dizzinessCheckTimer, btnTimerClose, btnTimerEnable, btnTimerPendant, loaderScaleTimer, _escResetTimer, cursorSwitchAnimationTimer })
                 {
                     timer.Dispose();
                 }
@@ -218,7 +218,7 @@ namespace SimpleMousePendantLoader
             this.trackBarSize.TabIndex = 17;
             this.trackBarSize.TickStyle = System.Windows.Forms.TickStyle.None;
             this.trackBarSize.Value = 16;
-            this.trackBarSize.Scroll += new System.EventHandler(this.trackBar1_Scroll);
+            this.trackBarSize.Scroll += new System.EventHandler(this.trackBarSize_Scroll);
             // 
             // imagesizenub
             // 
@@ -245,7 +245,7 @@ namespace SimpleMousePendantLoader
             this.trackBarRope.TabIndex = 20;
             this.trackBarRope.TickStyle = System.Windows.Forms.TickStyle.None;
             this.trackBarRope.Value = 16;
-            this.trackBarRope.Scroll += new System.EventHandler(this.trackBar1_Scroll_1);
+            this.trackBarRope.Scroll += new System.EventHandler(this.trackBarRope_Scroll);
             // 
             // ropeLengthLabel
             // 
@@ -440,7 +440,7 @@ namespace SimpleMousePendantLoader
             this.picicon.SizeMode = System.Windows.Forms.PictureBoxSizeMode.StretchImage;
             this.picicon.TabIndex = 3;
             this.picicon.TabStop = false;
-            this.picicon.Click += new System.EventHandler(this.pictureBox3_Click);
+            this.picicon.Click += new System.EventHandler(this.picicon_Click);
             // 
             // picno
             // 

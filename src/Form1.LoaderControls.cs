@@ -129,8 +129,8 @@ namespace SimpleMousePendantLoader
 
             // This guard makes the method idempotent. A second call would otherwise stack another
             // panel and another set of handlers over the label.
-            var returnPanels = this.Controls.Find("GeneratedDescriptionPanel", true);
-            if (returnPanels != null && returnPanels.Length > 0)
+            var existingPanels = this.Controls.Find("GeneratedDescriptionPanel", true);
+            if (existingPanels != null && existingPanels.Length > 0)
             {
                 return;
             }
@@ -580,9 +580,9 @@ namespace SimpleMousePendantLoader
                 if (picture != null)
                 {
                     // These two text pictures always use Zoom, whatever the scale.
-                    bool forcedHighQuality = ReferenceEquals(picture, picInstallCursorPackText)
+                    bool alwaysZoom = ReferenceEquals(picture, picInstallCursorPackText)
                         || ReferenceEquals(picture, picCursorSizeText);
-                    picture.SizeMode = forcedHighQuality
+                    picture.SizeMode = alwaysZoom
                         ? PictureBoxSizeMode.Zoom
                         : (useFixedPixelIconScale ? PictureBoxSizeMode.StretchImage : state.PictureBoxSizeMode);
                 }
@@ -1052,7 +1052,6 @@ namespace SimpleMousePendantLoader
             else
             {
                 CloseObsCaptureWindow();
-                lastObsCaptureFrameTimestamp = 0;
             }
 
             UpdateObsCaptureToggleVisual();

@@ -556,8 +556,8 @@ namespace SimpleMousePendantLoader
             }
 
             Color candidateBackgroundColor = Color.FromArgb(dominantColor.Key);
-            // A near-black dominant color is treated as rope, not background, matching the black
-            // guard in IsRopeBackgroundPixel.
+            // A near-black dominant color is treated as rope, not background, like the black guard
+            // in IsRopeBackgroundPixel but with a tighter limit.
             if (candidateBackgroundColor.R <= 8 && candidateBackgroundColor.G <= 8 && candidateBackgroundColor.B <= 8)
             {
                 return false;
@@ -807,67 +807,67 @@ namespace SimpleMousePendantLoader
         private bool IsDefaultCursor()
         {
             CURSORINFO ci = GetCurrentCursorInfo();
-            return ci.hCursor == System.Windows.Forms.Cursors.Default.Handle;
+            return ci.hCursor == Cursors.Default.Handle;
         }
 
         private bool IsHelpCursor()
         {
             CURSORINFO ci = GetCurrentCursorInfo();
-            return ci.hCursor == System.Windows.Forms.Cursors.Help.Handle;
+            return ci.hCursor == Cursors.Help.Handle;
         }
 
         private bool IsCrossCursor()
         {
             CURSORINFO ci = GetCurrentCursorInfo();
-            return ci.hCursor == System.Windows.Forms.Cursors.Cross.Handle;
+            return ci.hCursor == Cursors.Cross.Handle;
         }
 
         private bool IsWaitCursor()
         {
             CURSORINFO ci = GetCurrentCursorInfo();
-            return ci.hCursor == System.Windows.Forms.Cursors.WaitCursor.Handle;
+            return ci.hCursor == Cursors.WaitCursor.Handle;
         }
 
         private bool IsAppStartingCursor()
         {
             CURSORINFO ci = GetCurrentCursorInfo();
-            return ci.hCursor == System.Windows.Forms.Cursors.AppStarting.Handle;
+            return ci.hCursor == Cursors.AppStarting.Handle;
         }
 
         private bool IsSizeNSCursor()
         {
             CURSORINFO ci = GetCurrentCursorInfo();
-            return ci.hCursor == System.Windows.Forms.Cursors.SizeNS.Handle;
+            return ci.hCursor == Cursors.SizeNS.Handle;
         }
 
         private bool IsSizeWECursor()
         {
             CURSORINFO ci = GetCurrentCursorInfo();
-            return ci.hCursor == System.Windows.Forms.Cursors.SizeWE.Handle;
+            return ci.hCursor == Cursors.SizeWE.Handle;
         }
 
         private bool IsSizeNWSECursor()
         {
             CURSORINFO ci = GetCurrentCursorInfo();
-            return ci.hCursor == System.Windows.Forms.Cursors.SizeNWSE.Handle;
+            return ci.hCursor == Cursors.SizeNWSE.Handle;
         }
 
         private bool IsSizeNESWCursor()
         {
             CURSORINFO ci = GetCurrentCursorInfo();
-            return ci.hCursor == System.Windows.Forms.Cursors.SizeNESW.Handle;
+            return ci.hCursor == Cursors.SizeNESW.Handle;
         }
 
         private bool IsNoCursor()
         {
             CURSORINFO ci = GetCurrentCursorInfo();
-            return ci.hCursor == System.Windows.Forms.Cursors.No.Handle;
+            return ci.hCursor == Cursors.No.Handle;
         }
 
         private bool IsIBeamCursor()
         {
             CURSORINFO ci = GetCurrentCursorInfo();
-            return ci.hCursor == System.Windows.Forms.Cursors.IBeam.Handle;
+            return ci.hCursor == Cursors.IBeam.Handle;
         }
 
         private bool IsHandCursor()
@@ -879,9 +879,9 @@ namespace SimpleMousePendantLoader
         private bool IsDragCursor()
         {
             CURSORINFO ci = GetCurrentCursorInfo();
-            return ci.hCursor == System.Windows.Forms.Cursors.SizeAll.Handle
-                || ci.hCursor == System.Windows.Forms.Cursors.SizeNS.Handle
-                || ci.hCursor == System.Windows.Forms.Cursors.SizeWE.Handle;
+            return ci.hCursor == Cursors.SizeAll.Handle
+                || ci.hCursor == Cursors.SizeNS.Handle
+                || ci.hCursor == Cursors.SizeWE.Handle;
         }
 
         /// <summary>
@@ -1121,8 +1121,7 @@ namespace SimpleMousePendantLoader
                 }
                 else if (gifImg.RawFormat.Equals(ImageFormat.Gif))
                 {
-                    FrameDimension fd = FrameDimension.Time;
-                    frameCount = gifImg.GetFrameCount(fd);
+                    frameCount = gifImg.GetFrameCount(FrameDimension.Time);
                     frameDelaysMs = ReadGifFrameDelaysMs(gifImg, frameCount);
                     if (frameCount <= 0)
                     {
@@ -1148,7 +1147,7 @@ namespace SimpleMousePendantLoader
             };
         }
 
-        private System.Collections.Generic.List<int> ReadGifFrameDelaysMs(Image gifImg, int frameCount)
+        private List<int> ReadGifFrameDelaysMs(Image gifImg, int frameCount)
         {
             if (gifImg == null || frameCount <= 0)
             {

@@ -8,9 +8,9 @@ namespace SimpleMousePendantLoader
 {
     public partial class Form1 : Form
     {
-        // ── Scale / size constraint helpers ──────────────────────────────────
+        // ── Pendant image helpers ────────────────────────────────────────────
 
-        #region RequestMoveCoordinateSpace
+        #region PendantImageHelpers
         private int GetImageFrameCount(Image image)
         {
             try
@@ -132,7 +132,7 @@ namespace SimpleMousePendantLoader
             }
             return GetAnimationFrameSource(config, source, config.CurrentFrame);
         }
-        #endregion RequestMoveCoordinateSpace
+        #endregion PendantImageHelpers
 
         #region EngineRouting
         private void UpdatePhysics(float dt)
@@ -382,13 +382,13 @@ namespace SimpleMousePendantLoader
             }
 
             float distance = (float)Math.Sqrt(dx * dx + dy * dy);
-            float yMaxLen = Math.Max(8f, REST_LEN * Engine2AbsoluteStretchLimitRatio);
+            float maxDistance = Math.Max(8f, REST_LEN * Engine2AbsoluteStretchLimitRatio);
             // The pendant is never allowed farther from the anchor than REST_LEN times
             // Engine2AbsoluteStretchLimitRatio, with a floor of 8 px.
-            if (distance <= yMaxLen || distance <= 0.0001f) { return; }
+            if (distance <= maxDistance || distance <= 0.0001f) { return; }
 
-            float fixedX = anchorX + dx / distance * yMaxLen;
-            float fixedY = anchorY + dy / distance * yMaxLen;
+            float fixedX = anchorX + dx / distance * maxDistance;
+            float fixedY = anchorY + dy / distance * maxDistance;
             float moveX = fixedX - ballX;
             float moveY = fixedY - ballY;
 
@@ -508,7 +508,7 @@ namespace SimpleMousePendantLoader
         private float GetPhysicsEngine2GravityWeight(int index, int pendantIndex)
         {
             if (pendantIndex <= 0) { return 1f; }
-            float weight = (float)index / (float)pendantIndex;
+            float weight = (float)index / pendantIndex;
             return Math.Max(0.15f, Math.Min(1f, weight));
         }
 
@@ -642,16 +642,16 @@ namespace SimpleMousePendantLoader
                 float moveAY = correctionY * (wA / sum);
                 ropeX[rod.A] += moveAX;
                 ropeY[rod.A] += moveAY;
-                ropeOldX[rod.A] += moveAX * 1f;
-                ropeOldY[rod.A] += moveAY * 1f;
+                ropeOldX[rod.A] += moveAX;
+                ropeOldY[rod.A] += moveAY;
             }
 
             float moveBX = -correctionX * (wB / sum);
             float moveBY = -correctionY * (wB / sum);
             ropeX[rod.B] += moveBX;
             ropeY[rod.B] += moveBY;
-            ropeOldX[rod.B] += moveBX * 1f;
-            ropeOldY[rod.B] += moveBY * 1f;
+            ropeOldX[rod.B] += moveBX;
+            ropeOldY[rod.B] += moveBY;
         }
 
         private void ApplyPhysicsEngine2AxisStabilization(float anchorMoveX, float anchorMoveY, float dt)

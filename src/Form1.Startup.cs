@@ -24,13 +24,13 @@ namespace SimpleMousePendantLoader
 
         private Image bgImage;
         private bool switchOn = false; 
-        private System.Windows.Forms.NotifyIcon SimpleMousePendantLoader;
+        private NotifyIcon SimpleMousePendantLoader;
         private bool startHiddenToTray = false;
         private bool allowMainWindowVisible = true;
         private readonly bool previewMode = false;
         private readonly Form1PreviewOptions previewOptions;
 
-        private int animFrame2 = 3;
+        private int animFrameEnable = 3;
         private int animFramePendant = 3;
 
         private float ropeAnchorOffsetX = 10f;
@@ -39,7 +39,7 @@ namespace SimpleMousePendantLoader
         private readonly Dictionary<Button, Image> cursorButtonNormalImages = new Dictionary<Button, Image>();
         private readonly Dictionary<Button, Image> cursorButtonPressedImages = new Dictionary<Button, Image>();
         private readonly Timer cursorSwitchAnimationTimer = new Timer();
-        private readonly Bitmap cursorSwitchAnimationSprite = global::SimpleMousePendantLoader.Properties.Resources.Cursor_Switch_Animation;
+        private readonly Bitmap cursorSwitchAnimationSprite = Properties.Resources.Cursor_Switch_Animation;
         private int lastRenderedCursorSize = -1;
         private int cursorPackSourceSize = -1;
         private float pendantAnchorOffsetX = 17.8f;
@@ -49,8 +49,8 @@ namespace SimpleMousePendantLoader
         private string previewLinkBiliUrl = "";
         private string previewLinkXUrl = "";
         private string previewLinkDownloadUrl = "";
-        Timer btnTimer = new Timer();
-        Bitmap closeSprite = global::SimpleMousePendantLoader.Properties.Resources.NoButton;
+        Timer btnTimerClose = new Timer();
+        Bitmap closeSprite = Properties.Resources.NoButton;
 
         Timer loaderScaleTimer = new Timer();
         private float loaderUiScale = 1f;
@@ -67,12 +67,12 @@ namespace SimpleMousePendantLoader
         Image _gifNormal;
         Image _gifHit;
 
-        Timer btnTimer2 = new Timer();
-        Bitmap enableSprite = global::SimpleMousePendantLoader.Properties.Resources.SelectedState;
+        Timer btnTimerEnable = new Timer();
+        Bitmap enableSprite = Properties.Resources.SelectedState;
 
         private bool pendantVisible = true;
         Timer btnTimerPendant = new Timer();
-        Bitmap pendantSwitchSprite = global::SimpleMousePendantLoader.Properties.Resources.SelectedState;
+        Bitmap pendantSwitchSprite = Properties.Resources.SelectedState;
 
         Timer _gifTimer = new Timer();
         Timer dizzinessCheckTimer = new Timer();
@@ -220,10 +220,10 @@ namespace SimpleMousePendantLoader
             startHiddenToTray = !previewMode && switchOn && HasStartupHiddenArgument();
             allowMainWindowVisible = !startHiddenToTray; 
             // Frame 0 of the 4-frame sprite shows "on" and frame 3 shows "off".
-            animFrame2 = switchOn ? 0 : 3;
+            animFrameEnable = switchOn ? 0 : 3;
             
-            SetPictureBoxImage(picenable, GetFrame(enableSprite, 4, animFrame2));
-            picenable.Image = GetFrame(enableSprite, 4, animFrame2);
+            SetPictureBoxImage(picenable, GetFrame(enableSprite, 4, animFrameEnable));
+            picenable.Image = GetFrame(enableSprite, 4, animFrameEnable);
             
             _gif1 = LoadGifResource("_1");
             _gif2 = LoadGifResource("_2");
@@ -255,13 +255,13 @@ namespace SimpleMousePendantLoader
             _gifTimer.Tick += new EventHandler(UpdateAllGifFrames);
             _gifTimer.Start();
 
-            btnTimer.Interval = 50;
-            btnTimer.Tick += new EventHandler(BtnTimer_Tick);
+            btnTimerClose.Interval = 50;
+            btnTimerClose.Tick += new EventHandler(BtnTimerClose_Tick);
             
             SetPictureBoxImage(picno, GetFrame(closeSprite, 3, 0));
 
-            btnTimer2.Interval = 50;
-            btnTimer2.Tick += new EventHandler(BtnTimer2_Tick);
+            btnTimerEnable.Interval = 50;
+            btnTimerEnable.Tick += new EventHandler(BtnTimerEnable_Tick);
             
             btnTimerPendant.Interval = 50;
             btnTimerPendant.Tick += new EventHandler(BtnTimerPendant_Tick);
@@ -278,7 +278,7 @@ namespace SimpleMousePendantLoader
             
             // A package may supply its own MainWindow image. The window size is taken from
             // whichever background image wins.
-            bgImage = LoadGifResource("MainWindow") ?? global::SimpleMousePendantLoader.Properties.Resources.MainWindow;
+            bgImage = LoadGifResource("MainWindow") ?? Properties.Resources.MainWindow;
             this.Size = bgImage.Size;
             this.Main.Image = bgImage;
 
@@ -438,8 +438,7 @@ namespace SimpleMousePendantLoader
 
             try
             {
-                object obj = Properties.Resources.ResourceManager.GetObject(resourceName);
-                return obj as Image;
+                return Properties.Resources.ResourceManager.GetObject(resourceName) as Image;
             }
             catch
             {

@@ -113,17 +113,16 @@ namespace SimpleMousePendantLoader
 
         // The size and rope sliders do their work in trackBarSize_ValueChanged and
         // trackBarRope_ValueChanged.
-        private void trackBar1_Scroll(object sender, EventArgs e)
+        private void trackBarSize_Scroll(object sender, EventArgs e)
         {
         }
 
-        private void trackBar1_Scroll_1(object sender, EventArgs e)
+        private void trackBarRope_Scroll(object sender, EventArgs e)
         {
         }
 
-        // The designer wires this to picicon, the loader's icon picture, under the name that
-        // control had when the handler was made; the code gives the icon nothing to open.
-        private void pictureBox3_Click(object sender, EventArgs e)
+        // The code gives the loader's icon picture nothing to open.
+        private void picicon_Click(object sender, EventArgs e)
         {
         }
 
@@ -191,12 +190,12 @@ namespace SimpleMousePendantLoader
             switchOn = !switchOn;
             Properties.Settings.Default.SwitchState = switchOn;
             Properties.Settings.Default.Save();
-            btnTimer2.Start();
+            btnTimerEnable.Start();
         }
 
-        private void BtnTimer2_Tick(object sender, EventArgs e)
+        private void BtnTimerEnable_Tick(object sender, EventArgs e)
         {
-            StepSwitchSprite(ref animFrame2, switchOn, picenable, enableSprite, btnTimer2);
+            StepSwitchSprite(ref animFrameEnable, switchOn, picenable, enableSprite, btnTimerEnable);
         }
 
         private void btnPendantSwitch_Click(object sender, EventArgs e)
@@ -238,9 +237,9 @@ namespace SimpleMousePendantLoader
             }
         }
 
-        private void BtnTimer_Tick(object sender, EventArgs e)
+        private void BtnTimerClose_Tick(object sender, EventArgs e)
         {
-            StepPressSprite(ref closeFrame, closeIsPressing, picno, closeSprite, btnTimer);
+            StepPressSprite(ref closeFrame, closeIsPressing, picno, closeSprite, btnTimerClose);
         }
 
         /// <summary>
@@ -285,7 +284,7 @@ namespace SimpleMousePendantLoader
             }
 
             closeIsPressing = true;
-            btnTimer.Start();
+            btnTimerClose.Start();
         }
 
         private void picno_MouseUp(object sender, MouseEventArgs e)
@@ -296,7 +295,7 @@ namespace SimpleMousePendantLoader
             }
 
             closeIsPressing = false;
-            btnTimer.Start();
+            btnTimerClose.Start();
         }
 
         /// <summary>

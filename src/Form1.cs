@@ -184,17 +184,17 @@ namespace SimpleMousePendantLoader
                 target[item.Key] = CloneCursorAnchorRuntimeSetting(item.Value);
             }
         }
-        private void ApplyCursorAnchorCoordinateMode(bool useCenterCoordinates)
+        private void ApplyCursorAnchorCoordinateMode(bool usePresetCoordinates)
         {
             // The preset table is rebuilt lazily if it was cleared, before switching to it.
-            if (useCenterCoordinates && cursorImagePresetAnchorSettingsByState.Count == 0)
+            if (usePresetCoordinates && cursorImagePresetAnchorSettingsByState.Count == 0)
                 BuildCursorImagePresetAnchorRuntimeSettings();
 
-            useCursorImagePresetAnchorCoordinates = useCenterCoordinates;
+            useCursorImagePresetAnchorCoordinates = usePresetCoordinates;
             // The live table always gets clones, so edits in one mode never change the stored
             // custom or preset tables.
             CopyCursorAnchorSettings(
-                useCenterCoordinates ? cursorImagePresetAnchorSettingsByState : customCursorAnchorSettingsByState,
+                usePresetCoordinates ? cursorImagePresetAnchorSettingsByState : customCursorAnchorSettingsByState,
                 cursorAnchorSettingsByState);
             UpdateCursorPointToggleVisual();
         }
@@ -422,7 +422,7 @@ namespace SimpleMousePendantLoader
             CursorAnchorRuntimeSetting b)
         {
             if (a == null || b == null)
-                return (object)a == (object)b;
+                return a == b;
 
             // A tolerance of 0.0001 absorbs float rounding. HasCustomSetting and UsesImageOrigin
             // are not compared.
@@ -719,7 +719,7 @@ namespace SimpleMousePendantLoader
             dpiX = 96u;
             dpiY = 96u;
             bool hasDpi = false;
-            bool loaderResolved = false;
+            bool scaleFactorResolved = false;
 
             try
             {
@@ -748,7 +748,7 @@ namespace SimpleMousePendantLoader
                         dpiX = Math.Max(dpiX, scaledDpi);
                         dpiY = Math.Max(dpiY, scaledDpi);
                         hasDpi = true;
-                        loaderResolved = true;
+                        scaleFactorResolved = true;
                     }
                 }
             }
@@ -757,7 +757,7 @@ namespace SimpleMousePendantLoader
             }
 
             uint desktopDpi;
-            if (!loaderResolved && TryReadDesktopLogPixels(out desktopDpi))
+            if (!scaleFactorResolved && TryReadDesktopLogPixels(out desktopDpi))
             {
                 dpiX = Math.Max(dpiX, desktopDpi);
                 dpiY = Math.Max(dpiY, desktopDpi);
@@ -791,7 +791,7 @@ namespace SimpleMousePendantLoader
         {
             // Any dpi below DefaultDpi is raised to DefaultDpi first, so the scale never falls
             // under 100%.
-            float scalePercent = Math.Max(DefaultDpi, (float)dpi) * 100f / DefaultDpi;
+            float scalePercent = Math.Max(DefaultDpi, dpi) * 100f / DefaultDpi;
             // Rounds the scale down to a multiple of 50 percent, never below 100. Example: 144 dpi
             // is 150%, which stays 150% and gives 144. 168 dpi is 175%, which floors to 150% and
             // gives 144. 120 dpi is 125%, which floors to 100% and gives 96.

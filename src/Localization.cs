@@ -2588,8 +2588,7 @@ namespace SimpleMousePendantLoader
                 // The missing Chinese value stays null and never matches a real value.
                 chineseDefaults.TryGetValue(key, out chineseValue);
 
-                string raw2 = raw.Substring(eq + 1).Trim();
-                string value = DecodeValue(raw2);
+                string value = DecodeValue(raw.Substring(eq + 1).Trim());
                 bool oldGeneratedText = string.Equals(value, englishValue, StringComparison.Ordinal) ||
                     string.Equals(value, chineseValue, StringComparison.Ordinal);
                 if (oldGeneratedText && !string.Equals(value, defaultValue, StringComparison.Ordinal))
@@ -2804,10 +2803,10 @@ namespace SimpleMousePendantLoader
 
             try
             {
-                string langFolder = string.IsNullOrWhiteSpace(language) ? Path.Combine(saveFolder, "lang_pic") : Path.Combine(saveFolder, "lang_pic", language);
-                string candidate = Path.Combine(langFolder, relativePath);
+                string picFolder = string.IsNullOrWhiteSpace(language) ? Path.Combine(saveFolder, "lang_pic") : Path.Combine(saveFolder, "lang_pic", language);
+                string candidate = Path.Combine(picFolder, relativePath);
                 string fullCandidate = Path.GetFullPath(candidate);
-                string fullFolder = Path.GetFullPath(langFolder);
+                string fullFolder = Path.GetFullPath(picFolder);
                 // This check is a plain text prefix test on full paths, so a sibling folder whose
                 // name starts with the same text would also pass.
                 if (!fullCandidate.StartsWith(fullFolder, StringComparison.OrdinalIgnoreCase))
@@ -2906,7 +2905,7 @@ namespace SimpleMousePendantLoader
 
             try
             {
-                object resource = SimpleMousePendantLoader.Properties.Resources.ResourceManager.GetObject(resourceName);
+                object resource = Properties.Resources.ResourceManager.GetObject(resourceName);
                 Image image = resource as Image;
                 if (image == null)
                 {
@@ -3315,8 +3314,8 @@ namespace SimpleMousePendantLoader
 
             try
             {
-                FieldInfo pictureMenu = form.GetType().GetField(itemName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-                ToolStripItem item = pictureMenu != null ? pictureMenu.GetValue(form) as ToolStripItem : null;
+                FieldInfo itemField = form.GetType().GetField(itemName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+                ToolStripItem item = itemField != null ? itemField.GetValue(form) as ToolStripItem : null;
                 if (item != null)
                 {
                     item.Text = text ?? "";

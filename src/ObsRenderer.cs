@@ -244,7 +244,7 @@ namespace SimpleMousePendantLoader
                 return;
             }
 
-            DrawUnlocked(graphics, state, canvasOrigin);
+            DrawRopeAndPendant(graphics, state, canvasOrigin);
         }
 
         private static void ConfigureGraphics(Graphics graphics)
@@ -257,7 +257,7 @@ namespace SimpleMousePendantLoader
             graphics.CompositingQuality = CompositingQuality.HighSpeed;
         }
 
-        private static void DrawUnlocked(Graphics graphics, ObsPendantRenderState state, Point canvasOrigin)
+        private static void DrawRopeAndPendant(Graphics graphics, ObsPendantRenderState state, Point canvasOrigin)
         {
             DrawRope(graphics, state, canvasOrigin);
             DrawPendant(graphics, state, canvasOrigin);
@@ -350,7 +350,7 @@ namespace SimpleMousePendantLoader
 
             // Drops up to 4 rows at each end of the segment texture, never more than leaves one
             // row. An 11 px texture loses 4 at each end (3 left); a 5 px one loses 2.
-            int capPixels = Math.Min(4, Math.Max(0, (segment.Height - 1) / 2));
+            int capPixels = Math.Min(RopeSegmentJointTrimPixels, Math.Max(0, (segment.Height - 1) / 2));
             Rectangle sourceRect = new Rectangle(
                 0,
                 capPixels,

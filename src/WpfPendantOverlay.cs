@@ -4,7 +4,7 @@ using System.Windows;
 using System.Windows.Interop;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
-using WinFormsInterop = System.Windows.Forms;
+using WinForms = System.Windows.Forms;
 
 namespace SimpleMousePendantLoader
 {
@@ -79,7 +79,7 @@ namespace SimpleMousePendantLoader
         private void UpdateWindowBoundsForCurrentDpi()
         {
             DpiScale dpi = VisualTreeHelper.GetDpi(this);
-            System.Drawing.Rectangle screen = WinFormsInterop.SystemInformation.VirtualScreen;
+            System.Drawing.Rectangle screen = WinForms.SystemInformation.VirtualScreen;
             // Converts the virtual screen from physical pixels into WPF units; at 150% DPI a 3840
             // px wide screen becomes 2560 units. The floor guards against division by zero.
             double scaleX = Math.Max(0.001, dpi.DpiScaleX);

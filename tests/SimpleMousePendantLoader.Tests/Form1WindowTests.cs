@@ -71,10 +71,10 @@ namespace SimpleMousePendantLoader.Tests
                 // The 4-frame sprite steps from frame 3 (off) to frame 0 (on), one frame a tick.
                 for (int i = 0; i < 3; i++)
                 {
-                    Reflect.Call(form, "BtnTimer2_Tick", null, EventArgs.Empty);
+                    Reflect.Call(form, "BtnTimerEnable_Tick", null, EventArgs.Empty);
                 }
-                Assert.Equal(0, Reflect.Get<int>(form, "animFrame2"));
-                Assert.False(Reflect.Get<Timer>(form, "btnTimer2").Enabled);
+                Assert.Equal(0, Reflect.Get<int>(form, "animFrameEnable"));
+                Assert.False(Reflect.Get<Timer>(form, "btnTimerEnable").Enabled);
 
                 Reflect.Call(picenable, "OnClick", EventArgs.Empty);
                 Settings.Default.Reload();
