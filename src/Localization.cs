@@ -1145,8 +1145,8 @@ namespace SimpleMousePendantLoader
         }
 
         /// <summary>
-        /// The arguments are positional and must follow this key order. Three of them are written
-        /// for both obsMode and fullscreenMode, since both mean switching to fullscreen.
+        /// The arguments are positional and must follow this key order. loaderObsMode and
+        /// loaderFullscreenMode get the same text, since both mean switching to fullscreen.
         /// </summary>
         private static void SetToolTipTexts(string makerPreview, string makerOpenOutput, string makerDeleteMode,
             string makerMoreCursors, string makerImportZip, string makerLinks, string makerProductionList,
